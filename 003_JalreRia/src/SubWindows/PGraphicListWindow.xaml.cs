@@ -1,0 +1,46 @@
+using Esri.ArcGISRuntime.Symbology;
+using Fluent;
+using NLog;
+using Prism.Regions;
+using System.Windows;
+using System.Windows.Controls;
+using JalreRia.Data;
+
+namespace JalreRia.SubWindows
+{
+    /// <summary>
+    /// Interaction logic for PGraphicListWindow.xaml
+    /// </summary>
+    public partial class PGraphicListWindow : RibbonWindow
+    {
+        IRegionManager _regionManager = null;
+        public PGraphicListWindow(IRegionManager regionManager)
+        {
+            _regionManager = regionManager;
+            // Attached before InitializeComponent so regions declared in this window resolve
+            // against the shared region manager.
+            this.SetValue(RegionManager.RegionManagerProperty, _regionManager);
+            InitializeComponent();
+            this.Closing += new System.ComponentModel.CancelEventHandler(PGraphicListWindow_Closing);
+           
+        }
+
+        /// <summary>
+        /// Cancelling the close and hiding keeps this instance and its state ready to be shown
+        /// again.
+        /// </summary>
+        private void PGraphicListWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            e.Cancel = true;
+            this.Visibility = Visibility.Hidden;
+        }
+
+
+
+
+
+
+
+
+    }
+}

@@ -1,0 +1,34 @@
+using Prism.Regions;
+using System.ComponentModel;
+using System.Windows;
+
+namespace JalreRia.SubWindows
+{
+    public partial class PMessageWindow2 : Fluent.RibbonWindow
+    {
+        private IRegionManager _regionManager;
+        public PMessageWindow2(IRegionManager regionManager)
+        {
+            _regionManager = regionManager;
+            // Attach the region manager before InitializeComponent so that regions declared in the
+            // XAML can find it while they are built.
+            SetValue(RegionManager.RegionManagerProperty, _regionManager);
+            InitializeComponent();
+            this.Closing += PMessageWindow2_Closing;
+        }
+
+        private void PMessageWindow2_Closing(object sender, CancelEventArgs e)
+        {
+            // Set Cancel property to true and hide window.
+            e.Cancel = true;
+            Visibility = Visibility.Hidden;
+
+            NavigationParameters navigationParameter = new NavigationParameters();
+            // The 2 must equal this window's number. It tells the main view which message slot to
+            // clear when this window closes.
+            Data.CatastropheMessage deleteMessage = new Data.CatastropheMessage("-1", "-1", "-1", "-1", 2);
+            navigationParameter.Add("DeleteMessage", deleteMessage);
+            _regionManager.RequestNavigate("PMainViewContentRegion", "PMainView", navigationParameter);
+        }
+    }
+}
