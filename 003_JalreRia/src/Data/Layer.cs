@@ -275,11 +275,10 @@ namespace JalreRia.Data
             // Verschlüssele das im PasswordBox enthaltene Passwort
             string encryptedPassword = (string)_propertyItem.Value;
 
-            // An empty stored value is compared as "-". An empty box therefore differs from it,
-            // and an encrypted empty string is written back.
-            if (string.IsNullOrEmpty(encryptedPassword)) encryptedPassword = "-";
+            // The box holds the plain text, so it is compared with the decrypted stored value.
+            string storedPassword = string.IsNullOrEmpty(encryptedPassword) ? "" : cipher.Decrypt(encryptedPassword);
 
-            if (!_passwordBox.Password.Equals(encryptedPassword)) _propertyItem.Value = cipher.Encrypt(_passwordBox.Password);
+            if (!_passwordBox.Password.Equals(storedPassword)) _propertyItem.Value = cipher.Encrypt(_passwordBox.Password);
         }
     }
 

@@ -317,6 +317,9 @@ namespace JalreRia.Data
             LogFilePath = uc.LogFilePath;
 
             ExportToViewerPath = uc.ExportToViewerPath;
+            AlwaysExportLastMapProgessionImageToViewerPath = uc.AlwaysExportLastMapProgessionImageToViewerPath;
+            ShowPersonalMapOnStart = uc.ShowPersonalMapOnStart;
+            GeocodeSecurityToken = uc.GeocodeSecurityToken;
 
             // lageverlauf
             MapProgressionFileLocation = uc.MapProgressionFileLocation;
@@ -355,10 +358,10 @@ namespace JalreRia.Data
         {
             Envelope e = null;
 
-            if (InitialExtentXmin != double.NaN
-   && InitialExtentYmin != double.NaN
-   && InitialExtentXmax != double.NaN
-   && InitialExtentYmax != double.NaN
+            if (!double.IsNaN(InitialExtentXmin)
+   && !double.IsNaN(InitialExtentYmin)
+   && !double.IsNaN(InitialExtentXmax)
+   && !double.IsNaN(InitialExtentYmax)
    && SpatialReferenceWkId != int.MaxValue
    && SpatialReferenceWkId > 0)
             {
@@ -382,10 +385,10 @@ namespace JalreRia.Data
         /// </summary>
         public bool HasInitialExtent()
         {
-            return (InitialExtentXmin != double.NaN
-   && InitialExtentYmin != double.NaN
-   && InitialExtentXmax != double.NaN
-   && InitialExtentYmax != double.NaN
+            return (!double.IsNaN(InitialExtentXmin)
+   && !double.IsNaN(InitialExtentYmin)
+   && !double.IsNaN(InitialExtentXmax)
+   && !double.IsNaN(InitialExtentYmax)
    && SpatialReferenceWkId != int.MaxValue
    && SpatialReferenceWkId > 0);
         }

@@ -375,7 +375,8 @@ namespace JalreRia.Helpers
             SimpleFillSymbol symbol = new SimpleFillSymbol
             {
                 Style = SimpleFillStyle.Solid,
-                Color = Colors.White
+                Color = Colors.White,
+                Outline = outline
             };
 
             return symbol;

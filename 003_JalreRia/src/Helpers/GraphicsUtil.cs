@@ -207,35 +207,34 @@ namespace JalreRia.Helpers
                         // The text before the first space picks the new group. Any prefix other
                         // than "00" to "03" leaves both the group and the file name unchanged.
                         string subnameFile1 = fileName.Substring(0, index1);
-                        // Keeps the one character before the last dot plus the extension. Example:
-                        // "00 Abschnitt 5.png" gives "5.png", which becomes "Einsatzabschnitt
-                        // 05.png", so only a single trailing digit carries over.
-                        string subnameFile2 = fileName.Substring(index2 - 1);
+                        // Keeps the number after the last space, padded to two digits, plus the
+                        // extension. Example: "00 Abschnitt 5.png" becomes "Einsatzabschnitt 05.png".
+                        string subnameFile2 = fileName.Substring(fileName.LastIndexOf(" ") + 1).PadLeft(fileName.Length - index2 + 2, '0');
 
                         switch (subnameFile1)
                         {
                             case "00":
                                 {
                                     subnameGroup = "00 Einsatzabschnittssymbole (gelb)";
-                                    subnameFile = "Einsatzabschnitt 0" + subnameFile2;
+                                    subnameFile = "Einsatzabschnitt " + subnameFile2;
                                 }
                                 break;
                             case "01":
                                 {
                                     subnameGroup = "01 Einsatzabschnittssymbole (rot)";
-                                    subnameFile = "Einsatzabschnitt 0" + subnameFile2;
+                                    subnameFile = "Einsatzabschnitt " + subnameFile2;
                                 }
                                 break;
                             case "02":
                                 {
                                     subnameGroup = "03 besondere Einsatzabschnittssymbole (gelb)";
-                                    subnameFile = "besonderer Einsatzabschnitt 0" + subnameFile2;
+                                    subnameFile = "besonderer Einsatzabschnitt " + subnameFile2;
                                 }
                                 break;
                             case "03":
                                 {
                                     subnameGroup = "04 besondere Einsatzabschnittssymbole (rot)";
-                                    subnameFile = "besonderer Einsatzabschnitt 0" + subnameFile2;
+                                    subnameFile = "besonderer Einsatzabschnitt " + subnameFile2;
                                 }
                                 break;
                         }

@@ -109,14 +109,14 @@ namespace JalreRia.Models
                         _onlineLocatorTask = null;
                         _localLocatorTask = null;
                         _locatorURI = locatorSource;
-                        if (_locatorURI.StartsWith("http"))
+                        if (_locatorURI.StartsWith("http", StringComparison.OrdinalIgnoreCase))
                         {
                             string token = Properties.Settings.Default.UserConfig.GeocodeSecurityToken;
                             // An empty token is used when none is configured.
                             if (token == null) token = string.Empty;
                             _onlineLocatorTask = new OnlineLocatorTask(new Uri(_locatorURI), token);
                         }
-                        else if (_locatorURI.EndsWith(".loc"))
+                        else if (_locatorURI.EndsWith(".loc", StringComparison.OrdinalIgnoreCase))
                         {
                             _localLocatorTask = new LocalLocatorTask(_locatorURI);
                         }

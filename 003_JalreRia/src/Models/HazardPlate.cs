@@ -200,8 +200,6 @@ namespace JalreRia.Models
             Size upperRectSize = _pThematicMapViewModel.GetScreenWidthAndHeight(upperRect, _pThematicMapViewModel.PThematicMapContent);
             double upperRectScreenWidth = upperRectSize.Width;
             double upperRectScreenHeight = upperRectSize.Height;
-            RectWidthScreen = upperRectScreenWidth;
-            RectHeightScreen = upperRectScreenHeight;
 
             MapPoint lowerStartPoint = new MapPoint(sPoint.X, upperEndPoint.Y, _graphicModel.GetSpatialReference());
             Polygon lowerRect = _graphicModel.GetRectangle(lowerStartPoint, ePoint);
@@ -211,6 +209,8 @@ namespace JalreRia.Models
             lowerTextGraphic.Geometry = lowerRectCenter;
 
             if (upperRectSize.Width == 0.00001 || upperRectSize.Height == 0.00001) { return; }
+            RectWidthScreen = upperRectScreenWidth;
+            RectHeightScreen = upperRectScreenHeight;
 
             UpdateHazardPlateTextFontSize();
         }

@@ -299,6 +299,10 @@ namespace JalreRia.Models
                 }
             }
 
+            // A layer that failed to activate leaves the activated list again.
+            if (activate && !item.IsActivated)
+                _activatedLayers.Remove(item);
+
             return item.IsActivated;
         }
 

@@ -93,7 +93,7 @@ namespace JalreRia.Models
             catch (Exception ex)
             {
                 // The exception is shown to the user and swallowed, so the caller only sees null.
-                ErrorMessage.Instance.Show("Der Text konnte nicht ersetzt werden.", "ReplaceLabelClass4Text", ex, null);
+                ErrorMessage.Instance.Show("Die Geometrie der Ausbreitungskeule konnte nicht erstellt werden.", "BuildGeometry", ex, null);
             }
             return graphic;
         }

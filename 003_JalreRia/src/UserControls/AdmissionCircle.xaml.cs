@@ -150,7 +150,7 @@ namespace JalreRia.UserControls
                 }
                 else
                 {
-                    numeric = Convert.ToDouble(iText.Substring(0, deg_pos), System.Globalization.CultureInfo.InvariantCulture);
+                    numeric = Convert.ToDouble(text.Substring(0, deg_pos), System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception exp)
@@ -207,9 +207,9 @@ namespace JalreRia.UserControls
             for (int i = 0; i < propagationClub.Parts.Count; ++i)
             {
                 double val;
-                // Parses with the current culture. The danger radius becomes every part's
-                // InnerRadius, and text that does not parse leaves them all unchanged.
-                if (Double.TryParse(edtRadiusDanger.Text, out val))
+                // Parses like ParseToNumeric (comma or dot, invariant culture). The danger radius
+                // becomes every part's InnerRadius, and text that does not parse leaves them all unchanged.
+                if (Double.TryParse(edtRadiusDanger.Text.Replace(",", "."), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
                 {
                     propagationClub.Parts[i].InnerRadius = val;
                 }
@@ -221,19 +221,19 @@ namespace JalreRia.UserControls
 
 
 
-            if (Double.TryParse(edtRadiusExplosion.Text, out val_distance))
+            if (Double.TryParse(edtRadiusExplosion.Text.Replace(",", "."), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val_distance))
             {
                 propagationClub.Parts[(int)PropagationPart.PropagationExplosion].Distance = val_distance;
             }
-            if (Double.TryParse(edtRadiusInner.Text, out val_distance))
+            if (Double.TryParse(edtRadiusInner.Text.Replace(",", "."), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val_distance))
             {
                 propagationClub.Parts[(int)PropagationPart.PropagationHigh].Distance = val_distance;
             }
-            if (Double.TryParse(edtRadiusMiddle.Text, out val_distance))
+            if (Double.TryParse(edtRadiusMiddle.Text.Replace(",", "."), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val_distance))
             {
                 propagationClub.Parts[(int)PropagationPart.PropagationMedium].Distance = val_distance;
             }
-            if (Double.TryParse(edtRadiusOuter.Text, out val_distance))
+            if (Double.TryParse(edtRadiusOuter.Text.Replace(",", "."), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val_distance))
             {
                 propagationClub.Parts[(int)PropagationPart.PropagationLow].Distance = val_distance;
             }

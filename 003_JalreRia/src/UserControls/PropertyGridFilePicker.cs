@@ -34,7 +34,7 @@ namespace JalreRia.UserControls
 		public FrameworkElement ResolveEditor(PropertyItem propertyItem)
 		{
 			_propertyItem = propertyItem;
-			var binding = new Binding("FilePath");
+			var binding = new Binding("Value");
 			binding.Source = propertyItem;
 			// Read-only items get a one-way binding, so edits in the box are not pushed back to
 			// the item.

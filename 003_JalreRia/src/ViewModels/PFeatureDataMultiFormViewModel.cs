@@ -19,6 +19,8 @@ namespace JalreRia.ViewModels
     {
         private static Logger _logger = LogManager.GetCurrentClassLogger();
 
+        private readonly System.Collections.Generic.List<FeatureLayer> _selectedLayers = new System.Collections.Generic.List<FeatureLayer>();
+
         private bool _isWindowVisible = true;
         public bool IsWindowVisible
         {
@@ -80,6 +82,7 @@ namespace JalreRia.ViewModels
 
                     // Selektiert das Objekt
                     layer.SelectFeatures(new long[] { foundFeatures[0] });
+                    _selectedLayers.Add(layer);
 
                     // Each tab gets a new form, since each tab shows a different object.
                     FeatureDataForm featureDataForm = new FeatureDataForm();
@@ -114,6 +117,8 @@ namespace JalreRia.ViewModels
         /// </summary>
         public void ClearSelection()
         {
+            _selectedLayers.ForEach(layer => layer.ClearSelection());
+            _selectedLayers.Clear();
         }
     }
 }

@@ -2097,7 +2097,7 @@ namespace JalreRia.ViewModels
         /// </summary>
         private void ClearAlarmButtonCheckedExecute()
         {
-            string question = string.Format("Soll der {0} wirklich zurückgesetzt werden?", _pCatastrophePreAlarmWindow.Title);
+            string question = string.Format("Soll der {0} wirklich zurückgesetzt werden?", _pCatastrophePreAlarmWindow?.Title);
             var stringLocalizerResult = InfoMessage.Instance.Question(question, "Bestätigung");
             if (stringLocalizerResult.Equals(MessageBoxResult.Yes))
             {
@@ -2793,10 +2793,18 @@ namespace JalreRia.ViewModels
             {
                 DrawRibbonColorPurpleIsChecked = true;
             }
+            else if (aColor == System.Windows.Media.Colors.Black)
+            {
+                DrawRibbonColorBlackIsChecked = true;
+            }
+            else if (aColor == System.Windows.Media.Colors.White)
+            {
+                DrawRibbonColorWhiteIsChecked = true;
+            }
             else
             {
-                // Colours without a branch here, black and white included, uncheck every colour
-                // button. FillColor then receives the original colour, alpha included.
+                // Colours without a branch here uncheck every colour button. FillColor then
+                // receives the original colour, alpha included.
                 UncheckColorButtons();
                 _graphicModel.GraphicSymbolVM.FillColor = color;
             }
@@ -3157,9 +3165,8 @@ namespace JalreRia.ViewModels
 
             if (ai != null)
             {
-                // The grid title is set to the full-alarm text whatever ai.IsVorlarm says.
-                // _isVorlarm, set below, decides what OK raises.
-                AlarmGridTitel = "Katastrophenfall auslösen";
+                // The grid title follows ai.IsVorlarm, which also decides (through _isVorlarm) what OK raises.
+                AlarmGridTitel = ai.IsVorlarm ? "Katastrophenvoralarm auslösen" : "Katastrophenfall auslösen";
                 // DateTime.Parse uses the current culture. ShowAlarmWindow was given the date with
                 // ToShortDateString in that same culture.
                 SelectedAlarmDate = DateTime.Parse(ai.AlarmDate);

@@ -167,7 +167,11 @@ namespace JalreRia.ViewModels
             PNewPathEnteredCommand = new DelegateCommand<string>(PathTextBoxAction);
             PListViewSelectedItemChangedCommand = new DelegateCommand<object>(ListViewAction);
 
-            _mapProgessionRecorderPath = AppLocations.Instance.DefaultMapProgessionPath;
+            _mapProgessionRecorderPath = Settings.Default.UserConfig.MapProgressionFileLocation;
+            if (String.IsNullOrEmpty(_mapProgessionRecorderPath))
+            {
+                _mapProgessionRecorderPath = AppLocations.Instance.DefaultMapProgessionPath;
+            }
         }
 
         private async void ButtonAction(string action)

@@ -1118,7 +1118,7 @@ namespace JalreRia.ViewModels
       var viewAnimationCompleted = true;
       try
       {
-        await Application.Current.Dispatcher.InvokeAsync(new Action(async () =>
+        await await Application.Current.Dispatcher.InvokeAsync(new Func<Task>(async () =>
         {
           viewAnimationCompleted = await PThematicMapContent.SetViewAsync(boundingGeometry, TimeSpan.Zero);
         }));
@@ -1150,7 +1150,7 @@ namespace JalreRia.ViewModels
       var viewAnimationCompleted = true;
       try
       {
-        await Application.Current.Dispatcher.InvokeAsync(new Action(async () =>
+        await await Application.Current.Dispatcher.InvokeAsync(new Func<Task>(async () =>
         {
           viewAnimationCompleted = await PThematicMapContent.ZoomAsync(factor, TimeSpan.Zero);
         }));
@@ -1181,7 +1181,7 @@ namespace JalreRia.ViewModels
       var viewAnimationCompleted = true;
       try
       {
-        await Application.Current.Dispatcher.InvokeAsync(new Action(async () =>
+        await await Application.Current.Dispatcher.InvokeAsync(new Func<Task>(async () =>
         {
           viewAnimationCompleted = await PThematicMapContent.ZoomToScaleAsync(scale, TimeSpan.Zero);
         }));
@@ -1215,12 +1215,12 @@ namespace JalreRia.ViewModels
         // Each of the two steps first waits ZOOM_DELAY (100 ms), so the call takes at least 200
         // ms. The view is centered first, then scaled.
         await Task.Delay(ZOOM_DELAY);
-        await Application.Current.Dispatcher.InvokeAsync(new Action(async () =>
+        await await Application.Current.Dispatcher.InvokeAsync(new Func<Task>(async () =>
         {
           viewAnimationCompleted = await PThematicMapContent.SetViewAsync(point, TimeSpan.Zero);
         }));
         await Task.Delay(ZOOM_DELAY);
-        await Application.Current.Dispatcher.InvokeAsync(new Action(async () =>
+        await await Application.Current.Dispatcher.InvokeAsync(new Func<Task>(async () =>
         {
           viewAnimationCompleted = await PThematicMapContent.ZoomToScaleAsync(scale, TimeSpan.Zero);
         }));
