@@ -279,7 +279,7 @@ namespace JalreRia.Models
         /// Both graphics are added to the overlay and to the map's graphic collection here, unlike
         /// AddPolygonSymbol, which only fills the caller's list.
         /// </summary>
-        private void CreateCircleGraphics(CircleInfo circleInfo, Geometry circlePolygon, string geometryType, GraphicsOverlay graphicsOverlay)
+        private void CreateCircleGraphics(CircleInfo circleInfo, Geometry circlePolygon, string geometryType, GraphicsOverlay graphicsOverlay, string groupKey = null)
         {
             Graphic resultCircle = new Graphic();
             resultCircle.Geometry = circlePolygon;
@@ -313,6 +313,8 @@ namespace JalreRia.Models
             List<Graphic> graphicsList = new List<Graphic>();
             graphicsList.Add(resultCircle);
             graphicsList.Add(resultCenter);
+            TryAddGraphicToGroupBoxList(groupKey, resultCircle);
+            TryAddGraphicToGroupBoxList(groupKey, resultCenter);
             GraphicsUtil.AddGraphicsToGraphicsOverlay(graphicsOverlay, graphicsList);
             _pThematicMapViewModel.GetGraphicCollectionList().AddRange(graphicsList);
         }

@@ -527,7 +527,7 @@ namespace JalreRia.Models
                         clubGuidList.Add(propClubGuid);
 
                         var graphicClub = this.FindSelectedArcForPropClub(graphic, false);
-                        minMaxpoints = this.GetOutlineMinMaxPoints(graphic);
+                        minMaxpoints = this.GetOutlineMinMaxPoints(graphicClub ?? graphic);
                     }
                     else
                     {

@@ -219,7 +219,7 @@ namespace JalreRia.Models
                     List<Esri.ArcGISRuntime.Layers.Graphic> newGraphics = new List<Esri.ArcGISRuntime.Layers.Graphic>();
                     // The existing GUID is reused so the redrawn graphics still belong to the same
                     // propagation club for mouse-over lookup.
-                    _propagationClubVM.DrawPropagationClub(propagationClub, propClubGuid, true, TCAMShared.Data.GeometryTypeEnum.PropagationClubGeometryType.ToString(), null, newGraphics, graphicsOverlayId);
+                    _propagationClubVM.DrawPropagationClub(propagationClub, propClubGuid, true, TCAMShared.Data.GeometryTypeEnum.PropagationClubGeometryType.ToString(), GraphicsUtil.GetGraphicAttributeNullSafe(gProClub, "GroupKey"), newGraphics, graphicsOverlayId);
 
                     GraphicsUtil.AddGraphicsToGraphicsOverlay(graphicsOverlay, newGraphics);
 
@@ -287,7 +287,7 @@ namespace JalreRia.Models
                 // it.
                 if (circlePolygon != null)
                 {
-                    CreateCircleGraphics(newCircleInfo, circlePolygon, geometryType, graphicsOverlay);
+                    CreateCircleGraphics(newCircleInfo, circlePolygon, geometryType, graphicsOverlay, GraphicsUtil.GetGraphicAttributeNullSafe(gCircle, "GroupKey"));
                 }
             }
 

@@ -591,8 +591,7 @@ namespace JalreRia.Models
                     // Local time, formatted dd.MM.yyyy HH:mm:ss.
                     string curDateStr = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss");
                     // AddInfoIconToTacticalSymbol is async void and sets InfoSymbolGraphic only
-                    // after awaiting the pin image, so when the pin has just been requested the
-                    // property may still be null when this timestamp is written.
+                    // after awaiting the pin image, so a new pin stamps its own time there.
                     GraphicsUtil.SetGraphicAttributeNullSafe(symbolInRectangle.InfoSymbolGraphic, "InfoUpdateTime", curDateStr);
                 }
                 else if (!onlyDamageAccount && symbolInRectangle.InfoSymbolGraphic != null)
@@ -670,6 +669,7 @@ namespace JalreRia.Models
                 pictureGraphic.Attributes["SymbolInRectangleGuid"] = symbolOutlineGraphic.Attributes["SymbolInRectangleGuid"];
                 pictureGraphic.Attributes.Add("GraphicsOverlayId", graphicsOverlay.ID);
                 pictureGraphic.Attributes.Add("GeometryType", "InfoIcon");
+                pictureGraphic.Attributes["InfoUpdateTime"] = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss");
  
                 if (graphics != null)
                 {

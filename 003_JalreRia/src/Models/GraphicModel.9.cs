@@ -600,7 +600,7 @@ namespace JalreRia.Models
                             MapPoint currentCenter = oldCenter;
                             MapPoint firstPt = firstVertex;
 
-                            MovingFinished(groupedGraphics, currentCenter, firstPt);
+                            MovingFinished(groupedGraphics, currentCenter, firstPt, withPropagationClub: false);
                             RotateGraphicsAtCenter(groupedGraphics, angle);
                             UpdatePropagationClubs(groupedGraphics, currentCenter, firstPt, angle);
                             UpdateOutlineBoxGraphic(_editOutlineGraphic, groupedGraphics);

@@ -202,12 +202,12 @@ namespace JalreRia.Views
     /// One-shot timer: stopped on its first tick, one second after Loaded, so the personal map
     /// loads only after the view has finished loading.
     /// </summary>
-    private void _mapOnStartupTimer_Tick(object sender, EventArgs e)
+    private async void _mapOnStartupTimer_Tick(object sender, EventArgs e)
     {
       _mapOnStartupTimer?.Stop();
       if (Settings.Default.UserConfig.ShowPersonalMapOnStart)
       {
-        UpdateMapFromUserConfig();
+        await UpdateMapFromUserConfig();
         UpdateStatusBarCurrentMapFilePersonal();
       }
     }
@@ -1727,7 +1727,7 @@ namespace JalreRia.Views
         }
         if (matchedSubLayers.Count > 0)
         {
-          LayerItem tempLayerGroup = new LayerItem(layerItem.ID, layerItem.Name, matchedSubLayers.ToArray(), layerItem.MapPackage, true);
+          LayerItem tempLayerGroup = new LayerItem(layerItem.ID, layerItem.Name, matchedSubLayers.ToArray(), layerItem.MapPackage, false);
           _tempLayerGroupList.Add(tempLayerGroup);
           item = tempLayerGroup;
         }
@@ -2102,7 +2102,7 @@ namespace JalreRia.Views
       }
       catch (Exception ex)
       {
-        _logger.Error("cannot set initial view", "UpdateMapFromUserConfig", ex);
+        _logger.Error(ex, "cannot set initial view {0}", "UpdateMapFromUserConfig");
       }
       finally
       {
@@ -2147,6 +2147,7 @@ namespace JalreRia.Views
           _logger.Debug("user config imported: {0}", filename);
           await UpdateMapFromUserConfig();
           AppLocations.Instance.RenewFileChooserPath(filename);
+          UpdateStatusBarCurrentMapFile();
         }
         catch (Exception ex)
         {
@@ -2242,6 +2243,10 @@ namespace JalreRia.Views
 
       /* Standardpfad */
       string mapCommonFilePath = Settings.Default.UserConfig.MapCommonFileLocation;
+      if (String.IsNullOrEmpty(mapCommonFilePath))
+      {
+        mapCommonFilePath = AppLocations.Instance.DefaultMapCommonPath;
+      }
       saveMapFileGalleryList.Add(new MapFileGalleryListItem() { Tag = "Standardpfad  (" + mapCommonFilePath + ")", MapFile = "Explorer öffnen mit Standardpfad", MapFileFullPath = null });
 
       return saveMapFileGalleryList;
@@ -2321,7 +2326,6 @@ namespace JalreRia.Views
 
       mapImagePathFileName = System.IO.Path.ChangeExtension(mapImagePathFileName, ".xml");
       await LoadUserConfigAndUpdateMap(mapImagePathFileName);
-      UpdateStatusBarCurrentMapFile();
     }
 
     /// <summary>
@@ -2376,7 +2380,6 @@ namespace JalreRia.Views
           }
         }
         await LoadUserConfigAndUpdateMap(null);
-        UpdateStatusBarCurrentMapFile();
       }
       else if (!String.IsNullOrEmpty(selectedLoadMapItem.MapFileFullPath))
       {
@@ -2389,7 +2392,6 @@ namespace JalreRia.Views
           }
         }
         await LoadUserConfigAndUpdateMap(selectedLoadMapItem.MapFileFullPath);
-        UpdateStatusBarCurrentMapFile();
       }
     }
 
@@ -2550,7 +2552,7 @@ namespace JalreRia.Views
       if (String.IsNullOrEmpty(AppLocations.Instance.FileChooserPath) ||
           selectedSaveMapGalleryItem.Tag.StartsWith("Standardpfad"))
       {
-        AppLocations.Instance.FileChooserPath = AppLocations.Instance.DefaultMapCommonPath;
+        AppLocations.Instance.FileChooserPath = String.IsNullOrEmpty(Settings.Default.UserConfig.MapCommonFileLocation) ? AppLocations.Instance.DefaultMapCommonPath : Settings.Default.UserConfig.MapCommonFileLocation;
       }
       if (selectedSaveMapGalleryItem.Tag.StartsWith("Persönlich"))
       {
