@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using JalreRia.EditorTemplateSelector;
 using JalreRia.Helpers;
+using JalreRia.UserControls;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 
 namespace JalreRia.Data
@@ -126,6 +127,7 @@ namespace JalreRia.Data
         [DisplayName("Pfad zur .mpk-Datei oder URL zum Dynamic Map Sericve [*]")]
         [Description("Das .mpk-Kartenpaket muss eine .msd-Datei enthalten")]
         [PropertyOrder(1)]
+        [Editor(typeof(PropertyGridFilePicker), typeof(PropertyGridFilePicker))]
         public string MapPackagePath { get; set; }
 
         // Layer
@@ -173,6 +175,7 @@ namespace JalreRia.Data
         [Category("Standardpfad")]
         [DisplayName("Kartendateien, allgemeines Verzeichnis, z.B. Netzlaufwerk")]
         [PropertyOrder(1)]
+        [Editor(typeof(PropertyGridFolderPicker), typeof(PropertyGridFolderPicker))]
         public string MapCommonFileLocation { get; set; }
 
         // Lageverlauf
@@ -180,6 +183,7 @@ namespace JalreRia.Data
         [Category("Lageverlauf")]
         [DisplayName("Verzeichnis")]
         [PropertyOrder(1)]
+        [Editor(typeof(PropertyGridFolderPicker), typeof(PropertyGridFolderPicker))]
         public string MapProgressionFileLocation { get; set; }
 
         /// <summary>
@@ -193,6 +197,7 @@ namespace JalreRia.Data
         [Category("Lageverlauf")]
         [DisplayName("Exportpfad für den Lagekartenviewer")]
         [PropertyOrder(3)]
+        [Editor(typeof(PropertyGridFolderPicker), typeof(PropertyGridFolderPicker))]
         public string ExportToViewerPath { get; set; }
 
         [Category("Lageverlauf")]
@@ -205,6 +210,7 @@ namespace JalreRia.Data
         [Category("Logdatei")]
         [DisplayName("Pfad")]
         [PropertyOrder(1)]
+        [Editor(typeof(PropertyGridFilePicker), typeof(PropertyGridFilePicker))]
         public string LogFilePath { get; set; }
 
         [Category("Logdatei")]

@@ -427,6 +427,26 @@ namespace JalreRia.Views
       }
     }
 
+    /// <summary>
+    /// The alarm toggles run the view model's Checked or Unchecked command of their button.
+    /// </summary>
+    private void AlarmToggle_Changed(object sender, RoutedEventArgs e)
+    {
+      bool isChecked = ((Fluent.ToggleButton)sender).IsChecked == true;
+      if (sender == CreatePreAlarmButton)
+      {
+        (isChecked ? _mainViewModel.CreatePreAlarmButtonCheckedCommand : _mainViewModel.CreatePreAlarmButtonUncheckedCommand).Execute();
+      }
+      else if (sender == CreateAlarmButton)
+      {
+        (isChecked ? _mainViewModel.CreateAlarmButtonCheckedCommand : _mainViewModel.CreateAlarmButtonUncheckedCommand).Execute();
+      }
+      else
+      {
+        (isChecked ? _mainViewModel.ClearAlarmButtonCheckedCommand : _mainViewModel.ClearAlarmButtonUncheckedCommand).Execute();
+      }
+    }
+
     private void TakSymRemoveSchadenkonto_Click(object sender, RoutedEventArgs e)
     {
       RemoveDamageAccountMenuItem.Visibility = Visibility.Collapsed;
@@ -1945,6 +1965,7 @@ namespace JalreRia.Views
             this.MainExportPrintPanel.Visibility = Visibility.Hidden;
             this.MainStatusBar.Visibility = Visibility.Hidden;
             this._mainViewModel.MapGeoInfoVisibility = System.Windows.Visibility.Hidden;
+            ((PConnectionTestsViewModel)_pConnectionTestsView.DataContext).PConnectionTestsDockPanelVisibility = Visibility.Visible;
             break;
 
           case "Lagekarte":
@@ -1980,6 +2001,7 @@ namespace JalreRia.Views
             _pMapProgressionViewModel.PauseScreenshotTimer();
             // The progression list is refreshed before its panel is shown.
             await _pMapProgressionViewModel.RefreshAsync();
+            _pMapProgressionViewModel.PMapProgessionVisibility = Visibility.Visible;
             this.MainMapPanel.Visibility = Visibility.Hidden;
             this.MainProgressPanel.Visibility = Visibility.Visible;
             this.MainExportPrintPanel.Visibility = Visibility.Hidden;
