@@ -1,0 +1,20 @@
+// Small working replacement for Prism: the generic helpers the callers use on the container.
+namespace Prism.Ioc
+{
+    public static class ContainerExtensions
+    {
+        public static T Resolve<T>(this IContainerProvider provider)
+        {
+            return (T)provider.Resolve(typeof(T));
+        }
+
+        /// <summary>
+        /// Makes <typeparamref name="TView"/> a navigation target under <paramref name="name"/>
+        /// (default: the type's name), which RequestNavigate resolves a new view from.
+        /// </summary>
+        public static void RegisterForNavigation<TView>(this IContainerRegistry registry, string name = null)
+        {
+            registry.Register(typeof(object), typeof(TView), name ?? typeof(TView).Name);
+        }
+    }
+}

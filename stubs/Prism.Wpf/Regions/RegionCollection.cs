@@ -1,0 +1,31 @@
+// Small working replacement for Prism: the regions known to one region manager, by name.
+using System.Collections.Generic;
+
+namespace Prism.Regions
+{
+    public class RegionCollection
+    {
+        private readonly Dictionary<string, IRegion> _regions = new Dictionary<string, IRegion>();
+
+        /// <summary>Throws KeyNotFoundException for a name no region carries.</summary>
+        public IRegion this[string regionName]
+        {
+            get
+            {
+                RegionManager.CreatePendingRegions();
+                return _regions[regionName];
+            }
+        }
+
+        internal bool TryGetRegion(string regionName, out IRegion region)
+        {
+            RegionManager.CreatePendingRegions();
+            return _regions.TryGetValue(regionName, out region);
+        }
+
+        internal void Add(IRegion region)
+        {
+            _regions[region.Name] = region;
+        }
+    }
+}
