@@ -6,10 +6,10 @@ namespace Prism.Ioc
     public interface IContainerRegistry
     {
         /// <summary>Maps <paramref name="from"/> (under <paramref name="name"/>) to a new <paramref name="to"/> per resolve.</summary>
-        IContainerRegistry Register(Type from, Type to, string name);
+        void Register(Type from, Type to, string name);
 
         /// <summary>Resolves <paramref name="type"/> to this one instance from now on.</summary>
-        IContainerRegistry RegisterInstance(Type type, object instance);
+        void RegisterInstance(Type type, object instance);
 
         bool IsRegistered(Type type, string name);
     }

@@ -3,8 +3,6 @@ namespace Prism.Regions
 {
     public interface IRegion
     {
-        string Name { get; }
-
         /// <summary>Adds the view; the first view added to a region without active view is shown.</summary>
         void Add(object view);
 

@@ -8,19 +8,16 @@ using Prism.Ioc;
 
 namespace Prism.Regions
 {
-    public class Region : IRegion
+    internal class Region : IRegion
     {
         private readonly ContentControl _host;
         private readonly List<object> _views = new List<object>();
         private object _activeView;
 
-        public Region(string name, ContentControl host)
+        internal Region(ContentControl host)
         {
-            Name = name;
             _host = host;
         }
-
-        public string Name { get; private set; }
 
         public void Add(object view)
         {

@@ -23,9 +23,9 @@ namespace Prism.Regions
             return _regions.TryGetValue(regionName, out region);
         }
 
-        internal void Add(IRegion region)
+        internal void Add(string regionName, IRegion region)
         {
-            _regions[region.Name] = region;
+            _regions[regionName] = region;
         }
     }
 }

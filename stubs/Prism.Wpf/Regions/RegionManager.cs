@@ -73,7 +73,7 @@ namespace Prism.Regions
                 RegionManager regionManager = FindRegionManager(host);
                 if (regionManager != null)
                 {
-                    regionManager._regions.Add(new Region(GetRegionName(host), host));
+                    regionManager._regions.Add(GetRegionName(host), new Region(host));
                     _pendingHosts.Remove(host);
                 }
             }

@@ -4,7 +4,6 @@
 using System;
 using Prism.Ioc;
 using Unity;
-using Unity.Lifetime;
 
 namespace Prism.Unity
 {
@@ -33,16 +32,14 @@ namespace Prism.Unity
             return _container.Resolve(type, name);
         }
 
-        public IContainerRegistry Register(Type from, Type to, string name)
+        public void Register(Type from, Type to, string name)
         {
-            _container.RegisterType(from, to, name, new TransientLifetimeManager());
-            return this;
+            _container.RegisterType(from, to, name);
         }
 
-        public IContainerRegistry RegisterInstance(Type type, object instance)
+        public void RegisterInstance(Type type, object instance)
         {
             _container.RegisterInstance(type, instance);
-            return this;
         }
 
         public bool IsRegistered(Type type, string name)
