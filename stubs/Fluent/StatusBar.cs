@@ -1,0 +1,7 @@
+// Plain stand-in for Fluent.Ribbon's StatusBar: a WPF StatusBar.
+namespace Fluent
+{
+    public class StatusBar : System.Windows.Controls.Primitives.StatusBar
+    {
+    }
+}
