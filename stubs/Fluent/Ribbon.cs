@@ -1,17 +1,18 @@
-// Plain stand-in for Fluent.Ribbon's Ribbon: a WPF TabControl of RibbonTabItems with a backstage menu.
+// Plain stand-in for Fluent.Ribbon's Ribbon: its own RibbonTabControl of RibbonTabItems, with a backstage menu
+// that is held but not shown.
 using System.Windows.Controls;
 
 namespace Fluent
 {
-    public class Ribbon : TabControl
+    public class Ribbon : RibbonTabControl
     {
         public event SelectionChangedEventHandler SelectedTabChanged;
 
         public object Menu { get; set; }
 
-        public object SelectedTabItem
+        public RibbonTabItem SelectedTabItem
         {
-            get { return SelectedItem; }
+            get { return SelectedItem as RibbonTabItem; }
             set { SelectedItem = value; }
         }
 
