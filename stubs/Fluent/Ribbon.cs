@@ -8,7 +8,19 @@ namespace Fluent
     {
         public event SelectionChangedEventHandler SelectedTabChanged;
 
-        public object Menu { get; set; }
+        private object _menu;
+
+        // The menu (the backstage) is a logical child, so the regions inside it find the window's region manager.
+        public object Menu
+        {
+            get { return _menu; }
+            set
+            {
+                RemoveLogicalChild(_menu);
+                _menu = value;
+                AddLogicalChild(value);
+            }
+        }
 
         public RibbonTabItem SelectedTabItem
         {
