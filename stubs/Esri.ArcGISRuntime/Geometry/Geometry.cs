@@ -1,0 +1,105 @@
+// Stand-in for Esri ArcGIS Runtime 10.2 (geometry): geometries hold the coordinates they are given;
+// extents are computed from them. No engine behind it.
+using System;
+using System.Globalization;
+
+namespace Esri.ArcGISRuntime.Geometry
+{
+    public enum GeometryType
+    {
+        Unknown,
+        Point,
+        Envelope,
+        Polyline,
+        Polygon,
+        Multipoint
+    }
+
+    public abstract class Geometry
+    {
+        protected Geometry(SpatialReference spatialReference)
+        {
+            SpatialReference = spatialReference;
+        }
+
+        public SpatialReference SpatialReference { get; }
+
+        public abstract GeometryType GeometryType { get; }
+
+        public abstract Envelope Extent { get; }
+    }
+
+    public sealed class MapPoint : Geometry
+    {
+        public MapPoint(double x, double y) : this(x, y, null)
+        {
+        }
+
+        public MapPoint(double x, double y, SpatialReference spatialReference) : base(spatialReference)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public double X { get; }
+
+        public double Y { get; }
+
+        public override GeometryType GeometryType => GeometryType.Point;
+
+        public override Envelope Extent => new Envelope(X, Y, X, Y, SpatialReference);
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "MapPoint[X={0}, Y={1}, Wkid={2}]", X, Y, SpatialReference?.Wkid);
+        }
+    }
+
+    public sealed class Envelope : Geometry
+    {
+        public Envelope(double x1, double y1, double x2, double y2) : this(x1, y1, x2, y2, null)
+        {
+        }
+
+        public Envelope(double x1, double y1, double x2, double y2, SpatialReference spatialReference) : base(spatialReference)
+        {
+            XMin = Math.Min(x1, x2);
+            XMax = Math.Max(x1, x2);
+            YMin = Math.Min(y1, y2);
+            YMax = Math.Max(y1, y2);
+        }
+
+        public double XMin { get; }
+
+        public double YMin { get; }
+
+        public double XMax { get; }
+
+        public double YMax { get; }
+
+        public double Width => XMax - XMin;
+
+        public double Height => YMax - YMin;
+
+        public override GeometryType GeometryType => GeometryType.Envelope;
+
+        public override Envelope Extent => this;
+
+        public bool IsEqual(Geometry other)
+        {
+            return other is Envelope e && e.XMin == XMin && e.YMin == YMin && e.XMax == XMax && e.YMax == YMax
+                && Equals(e.SpatialReference, SpatialReference);
+        }
+
+        public MapPoint GetCenter()
+        {
+            return new MapPoint((XMin + XMax) / 2, (YMin + YMax) / 2, SpatialReference);
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "Envelope[XMin={0}, YMin={1}, XMax={2}, YMax={3}, Wkid={4}]",
+                XMin, YMin, XMax, YMax, SpatialReference?.Wkid);
+        }
+    }
+}

@@ -1,0 +1,142 @@
+// Stand-in for Esri ArcGIS Runtime 10.2 (layers): layers keep their settings; service and tile
+// package layers load nothing (no network, no tile engine), so their service information, spatial
+// reference and extent stay empty after initialisation.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using Esri.ArcGISRuntime.ArcGISServices;
+using Esri.ArcGISRuntime.Data;
+using Esri.ArcGISRuntime.Geometry;
+using Esri.ArcGISRuntime.Symbology;
+
+namespace Esri.ArcGISRuntime.Layers
+{
+    public abstract class Layer
+    {
+        public string ID { get; set; }
+
+        public string DisplayName { get; set; }
+
+        public bool IsVisible { get; set; } = true;
+
+        public double Opacity { get; set; } = 1.0;
+
+        public double MinScale { get; set; } = double.NaN;
+
+        public double MaxScale { get; set; } = double.NaN;
+
+        public SpatialReference DefaultSpatialReference { get; protected set; }
+
+        public Envelope FullExtent { get; protected set; }
+
+        public virtual Task InitializeAsync()
+        {
+            return Task.FromResult(0);
+        }
+
+        public override string ToString()
+        {
+            return GetType().Name + "[" + ID + "]";
+        }
+    }
+
+    public class LayerCollection : ObservableCollection<Layer>
+    {
+        /// <summary>The layer with the given ID, or null.</summary>
+        public Layer this[string id] => this.FirstOrDefault(l => l.ID == id);
+
+        public bool Remove(string id)
+        {
+            var layer = this[id];
+            return layer != null && Remove(layer);
+        }
+    }
+
+    public interface ICopyright
+    {
+        string CopyrightText { get; }
+    }
+
+    public interface IQueryCopyright
+    {
+        string QueryCopyright(Envelope extent, double scale, string separator);
+    }
+
+    /// <summary>Layers of an ArcGIS map or image service; the stand-in cannot reach the service.</summary>
+    public abstract class ServiceLayer : Layer, ICopyright
+    {
+        public string ServiceUri { get; set; }
+
+        public string CopyrightText => null;
+    }
+
+    public class ArcGISTiledMapServiceLayer : ServiceLayer
+    {
+        public MapServiceInfo ServiceInfo { get; private set; }
+
+        public Task<AllLayersServiceInfo> GetAllDetailsAsync()
+        {
+            return Task.FromResult(new AllLayersServiceInfo());
+        }
+    }
+
+    public class ArcGISDynamicMapServiceLayer : ServiceLayer
+    {
+        public MapServiceInfo ServiceInfo { get; private set; }
+
+        public IEnumerable<int> VisibleLayers { get; set; }
+
+        public Task<AllLayersServiceInfo> GetAllDetailsAsync()
+        {
+            return Task.FromResult(new AllLayersServiceInfo());
+        }
+    }
+
+    public class ArcGISImageServiceLayer : ServiceLayer
+    {
+        public ImageServiceInfo ServiceInfo { get; private set; }
+    }
+
+    /// <summary>A tile package (.tpk) layer; the stand-in reads no tiles.</summary>
+    public class ArcGISLocalTiledLayer : Layer
+    {
+        public string Path { get; set; }
+    }
+
+    public class FeatureLayer : Layer
+    {
+        public FeatureLayer(Uri serviceUri)
+        {
+            FeatureTable = new ServiceFeatureTable(serviceUri);
+        }
+
+        public FeatureLayer(FeatureTable featureTable)
+        {
+            FeatureTable = featureTable;
+        }
+
+        public FeatureTable FeatureTable { get; }
+
+        public Renderer Renderer { get; set; }
+
+        private readonly HashSet<long> _selectedFeatureIds = new HashSet<long>();
+
+        /// <summary>The stand-in draws no features, so no feature lies under the given rectangle.</summary>
+        public Task<long[]> HitTestAsync(Controls.MapView mapView, System.Windows.Rect rect, int maxHits)
+        {
+            return Task.FromResult(new long[0]);
+        }
+
+        public void SelectFeatures(long[] featureIds)
+        {
+            _selectedFeatureIds.UnionWith(featureIds);
+        }
+
+        public void ClearSelection()
+        {
+            _selectedFeatureIds.Clear();
+        }
+    }
+}
