@@ -694,7 +694,7 @@ namespace JalreRia.ViewModels
             PXLImageSource = xlImage;
         }
 
-        private async void MenuItemImageDelete_Click(object sender, RoutedEventArgs e)
+        public async void MenuItemImageDelete_Click(object sender, RoutedEventArgs e)
         {
             string path = GetPathFromRoutedEventArgs(e);
 
