@@ -50,7 +50,7 @@ namespace JalreRia.Helpers
         public void Show(
             string message,
             string callerInfo,
-            Exception e,
+            Exception e = null,
             string optionalFilename = null)
         {
             if (string.IsNullOrWhiteSpace(message))

@@ -403,7 +403,7 @@ namespace JalreRia.Helpers
         /// Hazard-plate text is centered on the plate. Other text hangs right and below its anchor.
         /// No background color is set here, so the rectangle graphic behind the text shows through.
         /// </summary>
-        internal static TextSymbol GetTextSymbolInRectangle(double fontSize, bool isHazardPlate)
+        internal static TextSymbol GetTextSymbolInRectangle(double fontSize, bool isHazardPlate = false)
         {
             TextSymbol textSymbol = new TextSymbol();
             textSymbol.Color = Colors.Black;

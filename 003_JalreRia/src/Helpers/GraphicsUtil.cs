@@ -14,7 +14,7 @@ namespace JalreRia.Helpers
     /// <summary>
     /// Static helpers for map graphics, attribute access, number parsing and tactical-symbol files.
     /// </summary>
-    public class GraphicsUtil
+    public static class GraphicsUtil
     {
         private static Logger _logger = LogManager.GetCurrentClassLogger();
 
@@ -46,7 +46,7 @@ namespace JalreRia.Helpers
 
         #region Graphics Attributes
 
-        internal static string GetGraphicAttributeNullSafe(Graphic graphic, string attributeName)
+        internal static string GetGraphicAttributeNullSafe(this Graphic graphic, string attributeName)
         {
             string ret = "";
             if (graphic != null)
@@ -62,7 +62,7 @@ namespace JalreRia.Helpers
             return ret;
         }
 
-        internal static bool SetGraphicAttributeNullSafe(Graphic graphic, string attributeName, string attributeValue)
+        internal static bool SetGraphicAttributeNullSafe(this Graphic graphic, string attributeName, string attributeValue)
         {
             bool ret = false;
             // Returns false only for a null graphic. Otherwise the value is either overwritten or
@@ -93,7 +93,7 @@ namespace JalreRia.Helpers
         /// <param name="intText"></param>
         /// <param name="defaultInt"></param>
         /// <returns></returns>
-        internal static int TryParseIntWithDefault(string intText, int defaultInt)
+        internal static int TryParseIntWithDefault(this string intText, int defaultInt)
         {
             var theInt = defaultInt;
             // TryParse sets the out value to 0 on failure, so the default has to be assigned
@@ -121,7 +121,7 @@ namespace JalreRia.Helpers
 
         #region GraphicsOverlay 
 
-        internal static void AddGraphicsToGraphicsOverlay(GraphicsOverlay graphicsOverlay, List<Graphic> graphics)
+        internal static void AddGraphicsToGraphicsOverlay(this GraphicsOverlay graphicsOverlay, List<Graphic> graphics)
         {
             // Adds the graphics in list order. Neither argument is checked for null.
             graphicsOverlay.Graphics.AddRange(graphics);

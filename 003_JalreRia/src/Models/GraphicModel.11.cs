@@ -129,7 +129,7 @@ namespace JalreRia.Models
                     graphic.SetGraphicAttributeNullSafe("EingeruecktUhrzeit", dialog.EingeruecktUhrzeit.Text);
 
                     // This runs after all attributes are set, with the values just entered.
-                    ChangeTacSymDamageAccount(graphic, null, null, dialog.KurzbezeichnungTextBox.Text, dialog.BemerkungTextBox.Text);
+                    ChangeTacSymDamageAccount(graphic, null, null, dialog.KurzbezeichnungTextBox.Text, dialog.BemerkungTextBox.Text, false, false, null, null);
 
                     modified = true;
                 }

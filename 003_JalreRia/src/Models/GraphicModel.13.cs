@@ -13,7 +13,6 @@ using JalreRia.Data;
 using JalreRia.Helpers;
 using JalreRia.UserControls;
 using JalreRia.ViewModels;
-using static EvreNor.Common;
 using Geometry = Esri.ArcGISRuntime.Geometry.Geometry;
 
 namespace JalreRia.Models

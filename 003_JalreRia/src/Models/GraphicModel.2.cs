@@ -9,16 +9,13 @@ using JalreRia.Data;
 using JalreRia.Helpers;
 using Esri.ArcGISRuntime.Layers;
 using System.Text.RegularExpressions;
-using JalreRia.Interfaces;
 using JalreRia.UserControls;
 using Esri.ArcGISRuntime.Data;
-using static JalreRia.Data.DictionaryKeys;
 
 using JalreRia.ViewModels;
 using Esri.ArcGISRuntime.Controls;
 using Esri.ArcGISRuntime.Symbology;
 using System.ComponentModel;
-using JalreRia.EventArguments;
 using System.Windows.Documents;
 using NLog;
 
@@ -26,7 +23,6 @@ using System.Xml;
 using Esri.ArcGISRuntime.Tasks.Geocoding;
 using JalreRia.Models;
 using JalreRia.Properties;
-using JalreRia.Page;
 using Microsoft.VisualBasic;
 using System.Threading.Tasks;
 

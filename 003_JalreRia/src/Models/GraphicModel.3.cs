@@ -15,7 +15,6 @@ using System.Drawing;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Media;
-using TCAMShared.Utils;
 using JalreRia.Helpers;
 using Esri.ArcGISRuntime.Layers;
 using TCAMShared.Data;
@@ -434,7 +433,7 @@ namespace JalreRia.Models
                 else if (graphicGeometryType == GeometryType.Point )
                 {
                     // Adhoc: Points through shapes are currently not saved because exception is caused.
-                    Geometry pointGeometry = graphic.Geometry;
+                    Esri.ArcGISRuntime.Geometry.Geometry pointGeometry = graphic.Geometry;
                 }
 
                 else if (graphicGeometryType == GeometryType.Polygon)

@@ -25,11 +25,9 @@ using System.Net.Http.Headers;
 using Application = System.Windows.Application;
 using System.IO.Compression;
 
-using EvreNor.Wgs84Conversion;
 using Microsoft.VisualBasic;
 using System.Xml.Serialization;
 using System.Xml.XPath;
-using static EvreNor.Wgs84Conversion.SymbolsWgs84Conversion;
 using System.Runtime.ConstrainedExecution;
 
 

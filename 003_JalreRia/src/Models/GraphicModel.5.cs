@@ -361,7 +361,7 @@ namespace JalreRia.Models
                         //hit propagation club symbol (arrow, e-polygon, l-polygon)
                         if (graphic.Attributes["PropagationClubGuid"] != null && graphic.Attributes["PropagationClub"] != null && withPropagationClub)
                         {
-                            ChangePropagationClubAfterMoving(graphic, propagationClubDict, distX, distY);
+                            ChangePropagationClubAfterMoving(graphic, propagationClubDict, distX, distY, 0);
                         }
                         else if (graphic.Attributes["HazardPlate"] != null)
                         {

@@ -14,13 +14,10 @@ using System.Windows;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using System.Windows.Input;
-using JalreRia.Dialogues.SubDialogues.ChildDialogues;
-using JalreRia.Enums;
 using JalreRia.Helpers;
 using JalreRia.ViewModels;
 using TCAMShared.Data;
 using System.Drawing.Printing;
-using EvreNor.Helpers;
 using System.Windows.Controls;
 using System.Windows.Media;
 

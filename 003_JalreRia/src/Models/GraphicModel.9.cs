@@ -12,9 +12,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using TCAMShared.Data;
-using TCAMShared.Helpers;
-using JalreRia.Base;
-using JalreRia.Communication.TecBOSTCPConnector;
+using static JalreRia.Communication.TecBOSTCPConnector;
 using JalreRia.Data;
 using JalreRia.Helpers;
 using JalreRia.ViewModels;
@@ -352,7 +350,7 @@ namespace JalreRia.Models
                     // added to its overlay and to the shared collection.
                     DeletePropagationClubGraphic(linkedGraphic);
                     drawnGraphics = new List<Graphic>();
-                    _propagationClubVM.DrawPropagationClub(propagationClub, id, drawPointGraphic: true, GeometryTypeEnum.PropagationClub.ToString(), null, drawnGraphics, graphicsOverlayId);
+                    _propagationClubVM.DrawPropagationClub(propagationClub, id, isDraw: true, GeometryTypeEnum.PropagationClub.ToString(), null, drawnGraphics, graphicsOverlayId);
                     GraphicsUtil.AddGraphicsToGraphicsOverlay(graphicsOverlay, drawnGraphics);
                     _pThematicMapViewModel.GetGraphicCollectionList().AddRange(drawnGraphics);
                 }
@@ -589,7 +587,7 @@ namespace JalreRia.Models
                         // The box itself is removed from hit tracking, so that collecting its
                         // contents does not treat it as a grouped graphic.
                         _hitGroupingBox = null;
-                        List<Graphic> graphicsInGroupingBox = GetGraphicsInGroupingBox(_editOutlineGraphic, onlyPureGraphics: false);
+                        List<Graphic> graphicsInGroupingBox = GetGraphicsInGroupingBox(_editOutlineGraphic, includeBoxGraphic: true);
                         if (graphicsInGroupingBox.Count > 0)
                         {
                             List<Graphic> groupedGraphics = graphicsInGroupingBox;

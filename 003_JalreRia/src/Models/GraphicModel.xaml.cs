@@ -17,7 +17,6 @@ namespace JalreRia.Models
     public partial class GraphicModel : INotifyPropertyChanged
     {
         #region Viewmodels
-        PThematicMapViewModel _pThematicMapViewModel;
         #endregion
 
         #region Logger
@@ -35,7 +34,9 @@ namespace JalreRia.Models
             Edit,
             Move,
             CoordinateAtClick,
-            Navigate
+            Navigate,
+            // No drawing, editing or moving tool: graphics are only selected.
+            None = Select
         };
         #endregion
 

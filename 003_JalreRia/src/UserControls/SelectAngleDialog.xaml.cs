@@ -1,6 +1,5 @@
 using Esri.ArcGISRuntime.Geometry;
 using Esri.ArcGISRuntime.Symbology;
-using Esri.ArcGISRuntime.Mapping;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -22,7 +22,7 @@ using System.Windows.Threading;
 using JalreRia.Communication;
 using JalreRia.Data;
 using JalreRia.Helpers;
-using JalreRia.Models.GraphicModel;
+using static JalreRia.Models.GraphicModel;
 using JalreRia.Models.TacticalSymbol;
 using JalreRia.Properties;
 using JalreRia.SubWindows;
