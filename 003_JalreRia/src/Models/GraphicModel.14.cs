@@ -3,7 +3,6 @@ using Esri.ArcGISRuntime.Data;
 using Esri.ArcGISRuntime.Geometry;
 using Esri.ArcGISRuntime.Layers;
 using Esri.ArcGISRuntime.Symbology;
-using Prism.Events;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Prism.Events;
 using System.Text;
 using System.Net.Http;
 using Prism.Ioc;

@@ -6,7 +6,6 @@ using JalreRia.Data;
 using Fluent;
 using JalreRia.Models;
 using JalreRia.Views;
-using Prism.Common;
 
 namespace JalreRia.SubWindows
 {

@@ -5,7 +5,6 @@ using Esri.ArcGISRuntime.Layers;
 using Esri.ArcGISRuntime.Symbology;
 using NLog;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Prism.Regions;
