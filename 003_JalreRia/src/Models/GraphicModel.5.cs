@@ -11,7 +11,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Prism.Events;
 using System.Text;
 using System.Net.Http;
 using Prism.Ioc;
@@ -361,7 +360,7 @@ namespace JalreRia.Models
                         //hit propagation club symbol (arrow, e-polygon, l-polygon)
                         if (graphic.Attributes["PropagationClubGuid"] != null && graphic.Attributes["PropagationClub"] != null && withPropagationClub)
                         {
-                            ChangePropagationClubAfterMoving(graphic, propagationClubDict, distX, distY);
+                            ChangePropagationClubAfterMoving(graphic, propagationClubDict, distX, distY, 0);
                         }
                         else if (graphic.Attributes["HazardPlate"] != null)
                         {
