@@ -61,22 +61,19 @@ namespace JalreRia
             LogManager.Configuration = config;
         }
 
+        /// <summary>
+        /// The levels of LogLevelsItemsSource: "grob" logs errors, "mittel" from information on,
+        /// "fein" (the default) from debug messages on.
+        /// </summary>
         private static LogLevel GetLogLevel(string logFileLevel)
         {
             switch (logFileLevel)
             {
-                case "aus":
-                    return LogLevel.Off;
-                case "Fehler":
+                case "grob":
                     return LogLevel.Error;
-                case "Warnung":
-                    return LogLevel.Warn;
-                case "Info":
+                case "mittel":
                     return LogLevel.Info;
-                case "sehr fein":
-                    return LogLevel.Trace;
                 default:
-                    // "fein", the default
                     return LogLevel.Debug;
             }
         }
