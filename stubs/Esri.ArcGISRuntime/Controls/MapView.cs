@@ -13,15 +13,12 @@ namespace Esri.ArcGISRuntime.Controls
 {
     public class MapViewInputEventArgs : EventArgs
     {
-        internal MapViewInputEventArgs(Point position, MapPoint location)
+        internal MapViewInputEventArgs(Point position)
         {
             Position = position;
-            Location = location;
         }
 
         public Point Position { get; }
-
-        public MapPoint Location { get; }
     }
 
     public class RotationOptions
@@ -189,8 +186,7 @@ namespace Esri.ArcGISRuntime.Controls
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonUp(e);
-            var position = e.GetPosition(this);
-            MapViewTapped?.Invoke(this, new MapViewInputEventArgs(position, ScreenToLocation(position)));
+            MapViewTapped?.Invoke(this, new MapViewInputEventArgs(e.GetPosition(this)));
         }
 
         private Task<bool> Navigate(MapPoint center, double unitsPerPixel)

@@ -50,27 +50,20 @@ namespace Esri.ArcGISRuntime.Data
     {
         public ServiceFeatureTable(Uri serviceUri)
         {
-            ServiceUri = serviceUri.ToString();
+            ServiceUri = serviceUri;
         }
 
-        public string ServiceUri { get; }
+        internal Uri ServiceUri { get; }
 
         public OutFields OutFields { get; set; }
     }
 
     public class ShapefileTable : FeatureTable
     {
-        private ShapefileTable(string path)
-        {
-            Path = path;
-        }
-
-        public string Path { get; }
-
         /// <summary>Reads the shape type from the main file's header (bytes 32-35, little endian).</summary>
         public static Task<ShapefileTable> OpenAsync(string path)
         {
-            var table = new ShapefileTable(path);
+            var table = new ShapefileTable();
             using (var reader = new BinaryReader(File.OpenRead(path)))
             {
                 reader.BaseStream.Position = 32;

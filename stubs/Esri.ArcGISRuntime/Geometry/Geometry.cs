@@ -31,10 +31,6 @@ namespace Esri.ArcGISRuntime.Geometry
 
     public sealed class MapPoint : Geometry
     {
-        public MapPoint(double x, double y) : this(x, y, null)
-        {
-        }
-
         public MapPoint(double x, double y, SpatialReference spatialReference) : base(spatialReference)
         {
             X = x;

@@ -34,7 +34,7 @@ namespace Esri.ArcGISRuntime.Geometry
         {
         }
 
-        public GeodesicEllipseParameters(MapPoint center, double semiAxis1Length, double semiAxis2Length, LinearUnit linearUnit)
+        protected GeodesicEllipseParameters(MapPoint center, double semiAxis1Length, double semiAxis2Length, LinearUnit linearUnit)
         {
             Center = center;
             SemiAxis1Length = semiAxis1Length;
@@ -181,11 +181,11 @@ namespace Esri.ArcGISRuntime.Geometry
             var rings = new List<List<MapPoint>>();
             foreach (var figure in combined.Figures)
             {
-                var ring = new List<MapPoint> { new MapPoint(figure.StartPoint.X + origin.X, figure.StartPoint.Y + origin.Y) };
+                var ring = new List<MapPoint> { new MapPoint(figure.StartPoint.X + origin.X, figure.StartPoint.Y + origin.Y, null) };
                 foreach (var segment in figure.Segments)
                 {
                     var points = segment is Wpf.PolyLineSegment poly ? poly.Points : new Wpf.PointCollection { ((Wpf.LineSegment)segment).Point };
-                    ring.AddRange(points.Select(p => new MapPoint(p.X + origin.X, p.Y + origin.Y)));
+                    ring.AddRange(points.Select(p => new MapPoint(p.X + origin.X, p.Y + origin.Y, null)));
                 }
                 rings.Add(ring);
             }

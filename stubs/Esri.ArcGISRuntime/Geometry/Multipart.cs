@@ -10,7 +10,7 @@ namespace Esri.ArcGISRuntime.Geometry
     {
         public void Add(double x, double y)
         {
-            Add(new MapPoint(x, y));
+            Add(new MapPoint(x, y, null));
         }
     }
 
@@ -22,19 +22,17 @@ namespace Esri.ArcGISRuntime.Geometry
             EndPoint = endPoint;
         }
 
-        public MapPoint StartPoint { get; }
+        internal MapPoint StartPoint { get; }
 
-        public MapPoint EndPoint { get; }
+        internal MapPoint EndPoint { get; }
     }
 
     public class SegmentCollection : Collection<LineSegment>
     {
+        /// <summary>The segments' points carry their own spatial reference.</summary>
         public SegmentCollection(SpatialReference spatialReference)
         {
-            SpatialReference = spatialReference;
         }
-
-        public SpatialReference SpatialReference { get; }
     }
 
     /// <summary>One ring or path of a multipart geometry.</summary>

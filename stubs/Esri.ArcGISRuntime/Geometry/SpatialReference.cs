@@ -11,6 +11,9 @@ namespace Esri.ArcGISRuntime.Geometry
 
         public int Wkid { get; }
 
+        /// <summary>Well-known text; the stand-in knows its references by WKID only.</summary>
+        public string WkText => null;
+
         internal bool IsGeographic => Wkid >= 4000 && Wkid < 5000;
 
         public static SpatialReference Create(int wkid)
@@ -51,6 +54,5 @@ namespace Esri.ArcGISRuntime.Geometry
     public static class SpatialReferences
     {
         public static SpatialReference Wgs84 { get; } = SpatialReference.Create(4326);
-
     }
 }

@@ -13,10 +13,6 @@ namespace Esri.ArcGISRuntime.Layers
         {
         }
 
-        public Graphic(Geometry.Geometry geometry) : this(geometry, null)
-        {
-        }
-
         public Graphic(Geometry.Geometry geometry, Symbol symbol)
         {
             Geometry = geometry;

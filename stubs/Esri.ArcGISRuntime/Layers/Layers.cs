@@ -27,18 +27,13 @@ namespace Esri.ArcGISRuntime.Layers
 
         public double MaxScale { get; set; } = double.NaN;
 
-        public SpatialReference DefaultSpatialReference { get; protected set; }
+        public SpatialReference DefaultSpatialReference { get; }
 
-        public Envelope FullExtent { get; protected set; }
+        public Envelope FullExtent { get; }
 
-        public virtual Task InitializeAsync()
+        public Task InitializeAsync()
         {
             return Task.FromResult(0);
-        }
-
-        public override string ToString()
-        {
-            return GetType().Name + "[" + ID + "]";
         }
     }
 
@@ -64,17 +59,11 @@ namespace Esri.ArcGISRuntime.Layers
         string QueryCopyright(Envelope extent, double scale, string separator);
     }
 
-    /// <summary>Layers of an ArcGIS map or image service; the stand-in cannot reach the service.</summary>
-    public abstract class ServiceLayer : Layer, ICopyright
+    public class ArcGISTiledMapServiceLayer : Layer
     {
         public string ServiceUri { get; set; }
 
-        public string CopyrightText => null;
-    }
-
-    public class ArcGISTiledMapServiceLayer : ServiceLayer
-    {
-        public MapServiceInfo ServiceInfo { get; private set; }
+        public MapServiceInfo ServiceInfo { get; }
 
         public Task<AllLayersServiceInfo> GetAllDetailsAsync()
         {
@@ -82,9 +71,11 @@ namespace Esri.ArcGISRuntime.Layers
         }
     }
 
-    public class ArcGISDynamicMapServiceLayer : ServiceLayer
+    public class ArcGISDynamicMapServiceLayer : Layer
     {
-        public MapServiceInfo ServiceInfo { get; private set; }
+        public string ServiceUri { get; set; }
+
+        public MapServiceInfo ServiceInfo { get; }
 
         public IEnumerable<int> VisibleLayers { get; set; }
 
@@ -94,9 +85,11 @@ namespace Esri.ArcGISRuntime.Layers
         }
     }
 
-    public class ArcGISImageServiceLayer : ServiceLayer
+    public class ArcGISImageServiceLayer : Layer
     {
-        public ImageServiceInfo ServiceInfo { get; private set; }
+        public string ServiceUri { get; set; }
+
+        public ImageServiceInfo ServiceInfo { get; }
     }
 
     /// <summary>A tile package (.tpk) layer; the stand-in reads no tiles.</summary>

@@ -11,7 +11,7 @@ namespace Esri.ArcGISRuntime.LocalServices
             Path = path;
         }
 
-        public string Path { get; }
+        internal string Path { get; }
 
         public string UrlMapService { get; private set; }
 

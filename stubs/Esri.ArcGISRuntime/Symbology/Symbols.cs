@@ -97,7 +97,7 @@ namespace Esri.ArcGISRuntime.Symbology
         public double Height { get; set; }
 
         /// <summary>The image address is kept; the stand-in loads no image.</summary>
-        public Uri Source { get; private set; }
+        internal Uri Source { get; private set; }
 
         public Task SetSourceAsync(Uri uri)
         {

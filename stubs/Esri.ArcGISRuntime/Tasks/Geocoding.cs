@@ -17,7 +17,7 @@ namespace Esri.ArcGISRuntime.Tasks.Geocoding
             Text = text;
         }
 
-        public string Text { get; }
+        internal string Text { get; }
 
         public SpatialReference OutSpatialReference { get; set; }
 
@@ -41,9 +41,9 @@ namespace Esri.ArcGISRuntime.Tasks.Geocoding
             Token = token;
         }
 
-        public Uri ServiceUri { get; }
+        internal Uri ServiceUri { get; }
 
-        public string Token { get; }
+        internal string Token { get; }
 
         public Task<IList<LocatorFindResult>> FindAsync(OnlineLocatorFindParameters parameters, CancellationToken cancellationToken)
         {
@@ -60,6 +60,6 @@ namespace Esri.ArcGISRuntime.Tasks.Geocoding
             Path = path;
         }
 
-        public string Path { get; }
+        internal string Path { get; }
     }
 }
