@@ -3,7 +3,6 @@ using Esri.ArcGISRuntime.Controls;
 using Esri.ArcGISRuntime.Geometry;
 using Esri.ArcGISRuntime.Layers;
 using Esri.ArcGISRuntime.Symbology;
-using Esri.ArcGISRuntime.Toolkit.Primitives;
 using Fluent;
 using Microsoft.Win32;
 using Prism.Ioc;
@@ -435,15 +434,15 @@ namespace JalreRia.Views
       bool isChecked = ((Fluent.ToggleButton)sender).IsChecked == true;
       if (sender == CreatePreAlarmButton)
       {
-        (isChecked ? _mainViewModel.CreatePreAlarmButtonCheckedCommand : _mainViewModel.CreatePreAlarmButtonUncheckedCommand).Execute();
+        (isChecked ? _mainViewModel.CreatePreAlarmButtonCheckedCommand : _mainViewModel.CreatePreAlarmButtonUncheckedCommand).Execute(null);
       }
       else if (sender == CreateAlarmButton)
       {
-        (isChecked ? _mainViewModel.CreateAlarmButtonCheckedCommand : _mainViewModel.CreateAlarmButtonUncheckedCommand).Execute();
+        (isChecked ? _mainViewModel.CreateAlarmButtonCheckedCommand : _mainViewModel.CreateAlarmButtonUncheckedCommand).Execute(null);
       }
       else
       {
-        (isChecked ? _mainViewModel.ClearAlarmButtonCheckedCommand : _mainViewModel.ClearAlarmButtonUncheckedCommand).Execute();
+        (isChecked ? _mainViewModel.ClearAlarmButtonCheckedCommand : _mainViewModel.ClearAlarmButtonUncheckedCommand).Execute(null);
       }
     }
 
