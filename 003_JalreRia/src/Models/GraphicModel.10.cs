@@ -373,20 +373,18 @@ public partial class GraphicModel : INotifyPropertyChanged
         Polygon resGeometry = null;
         try
         {
-            // This is a circle of radius semiAxis meters around center, capped at 10000 vertices.
-            // Null is returned if the engine throws.
-            var ellipseGeometry = new GeodesicEllipseParameters
+            // This is a sector of radius semiAxis meters around center, from startAngle over
+            // sweepAngle degrees, capped at 10000 vertices. Null is returned if the engine throws.
+            var ellipseGeometry = new GeodesicSectorParameters(center, semiAxis, semiAxis, LinearUnits.Meters)
             {
-                Center = center,
-                SemiAxis1Length = semiAxis,
-                SemiAxis2Length = semiAxis,
-                LinearUnit = LinearUnits.Meters,
-                AxisDirection = 0.0,
+                AxisDirection = axisDirction,
+                StartDirection = startAngle,
+                SectorAngle = sweepAngle,
                 MaxPointCount = 10000,
                 MaxSegmentLength = _mainViewModel.GetMaxSegmentLength()
             };
             resGeometry =
-                GeometryEngine.GeodesicEllipse(ellipseGeometry) as Polygon;
+                GeometryEngine.GeodesicSector(ellipseGeometry) as Polygon;
         }
         catch (Exception e)
         {

@@ -126,7 +126,10 @@ namespace Esri.ArcGISRuntime.Geometry
             {
                 points.Add(EllipsePoint(parameters, a, b, parameters.StartDirection + parameters.SectorAngle * i / (count - 1)));
             }
-            points.Add(parameters.Center);
+            if (Math.Abs(parameters.SectorAngle) < 360)
+            {
+                points.Add(parameters.Center);
+            }
             return new Polygon(points, parameters.Center.SpatialReference);
         }
 
