@@ -31,10 +31,10 @@ namespace JalreRia.Models
     public partial class GraphicModel : INotifyPropertyChanged
     {
         /// <summary>
-        /// This is async void, so callers cannot await or observe failures. Every error is handled
-        /// inside and shown to the user.
+        /// The restore awaits it, so the restored symbol is in its list before the list reaches the
+        /// map. Every error is handled inside and shown to the user.
         /// </summary>
-        public async void AddTacticalSymbolAsync(string imageUri, MapPoint myGeometry, string geometryType, string groupKey,
+        public async Task AddTacticalSymbolAsync(string imageUri, MapPoint myGeometry, string geometryType, string groupKey,
             int zIndex, double angle, double symbolWidth, double symbolHeight, Polygon polygon,
             string damageAccountId, string damageAccountName, string kurzbezeichnung, string bemerkung,
             string einsatzstaerke_1, string einsatzstaerke_2, string einsatzstaerke_3,

@@ -21,6 +21,7 @@ using TCAMShared.Data;
 using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Dynamic;
+using System.Threading.Tasks;
 
 namespace JalreRia.Models
 {    
@@ -571,9 +572,9 @@ namespace JalreRia.Models
         /// straight into the element overlay and the graphic collection.
         /// CreateGraphicObjectsFromXmlDocument must return a list, not null.
         /// </summary>
-        internal void RestoreGraphicObjectsFromXmlDocument(XmlDocument xmlDocument)
+        internal async Task RestoreGraphicObjectsFromXmlDocument(XmlDocument xmlDocument)
         {
-            List<Graphic> graphicList = CreateGraphicObjectsFromXmlDocument(xmlDocument);
+            List<Graphic> graphicList = await CreateGraphicObjectsFromXmlDocument(xmlDocument);
 
             // When nothing could be rebuilt, neither the overlay nor the collection is touched.
             if (graphicList.Count > 0)

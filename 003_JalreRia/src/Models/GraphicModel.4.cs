@@ -29,6 +29,7 @@ using Microsoft.VisualBasic;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Runtime.ConstrainedExecution;
+using System.Threading.Tasks;
 
 
 namespace JalreRia.Models
@@ -46,7 +47,7 @@ namespace JalreRia.Models
         /// registers grouping boxes, restores the group hierarchy and widens the z-index range.
         /// Returns the graphics collected by the helpers, which is a partial list if a node fails.
         /// </summary>
-        List<Graphic> CreateGraphicObjectsFromXmlDocument(XmlDocument xmlDocument)
+        async Task<List<Graphic>> CreateGraphicObjectsFromXmlDocument(XmlDocument xmlDocument)
         {
 
             List<Graphic> restoredGraphics = new List<Graphic>();
@@ -311,7 +312,7 @@ namespace JalreRia.Models
                         // Without a PointList element this polygon is empty.
                         Polygon plannableArea = new Polygon(mapPointsList, _pThematicMapViewModel.GetSpatialReference());
 
-                        AddTacticalSymbolAsync(iconFileName, centerPoint, geometryType, groupKey,
+                        await AddTacticalSymbolAsync(iconFileName, centerPoint, geometryType, groupKey,
                             zIndex, angle, rectWidthScreen, rectHeightScreen, plannableArea, damageAccountId,
                             damageAccountName, kurzbezeichnung, bemerkung, einsatzstaerke1, einsatzstaerke2,
                             einsatzstaerke3, ausgerueckt_Datum, ausgerueckt_Zeit, einsatzstelle_Datum,

@@ -2923,7 +2923,7 @@ namespace JalreRia.ViewModels
                     xmlDoc.LoadXml(graphicsAsXml);
 
                     _graphicModel.ClearAllGraphics();
-                    _graphicModel.RestoreGraphicObjectsFromXmlDocument(xmlDoc);
+                    await _graphicModel.RestoreGraphicObjectsFromXmlDocument(xmlDoc);
                 }
             }
             catch (Exception e)
