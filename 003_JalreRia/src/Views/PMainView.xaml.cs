@@ -3,7 +3,6 @@ using Esri.ArcGISRuntime.Controls;
 using Esri.ArcGISRuntime.Geometry;
 using Esri.ArcGISRuntime.Layers;
 using Esri.ArcGISRuntime.Symbology;
-using Esri.ArcGISRuntime.Toolkit.Primitives;
 using Fluent;
 using Microsoft.Win32;
 using Prism.Ioc;
