@@ -5,6 +5,7 @@ using Prism.Ioc;
 using Prism.Regions;
 using Prism.Unity;
 using System.Windows;
+using JalreRia.Communication;
 using JalreRia.Data;
 using JalreRia.Helpers;
 using JalreRia.Properties;
@@ -42,6 +43,15 @@ namespace JalreRia
             MainWindow = shell;
             regionManager.RequestNavigate("PMainViewContentRegion", "PMainView");
             shell.Show();
+        }
+
+        /// <summary>
+        /// Tells BriroNix.Command that the map is closed.
+        /// </summary>
+        protected override void OnExit(ExitEventArgs e)
+        {
+            TecBOSTCPConnector.BrironixConnector?.SendCloseMap();
+            base.OnExit(e);
         }
 
         /// <summary>
