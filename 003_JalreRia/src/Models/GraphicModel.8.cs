@@ -133,7 +133,8 @@ namespace JalreRia.Models
                     return;
                 }
  
-                if (geometryShape == GeometryTypeEnum.Arrow3PointSymbol)
+                // The hazard plate is drawn through the mouse events, like the three-point arrow.
+                if (geometryShape == GeometryTypeEnum.Arrow3PointSymbol || geometryShape == GeometryTypeEnum.HazardPlate)
                 {
                     return;
                 }
