@@ -1,5 +1,6 @@
-// Plain stand-in for Fluent.Ribbon's Ribbon: its own RibbonTabControl of RibbonTabItems, with a backstage menu
-// that is held but not shown.
+// Plain stand-in for Fluent.Ribbon's Ribbon: its own RibbonTabControl of RibbonTabItems; the backstage menu is
+// shown as its last tab, and a change of tab is told from load on.
+using System;
 using System.Windows.Controls;
 
 namespace Fluent
@@ -8,17 +9,14 @@ namespace Fluent
     {
         public event SelectionChangedEventHandler SelectedTabChanged;
 
-        private object _menu;
+        public object Menu { get; set; }
 
-        // The menu (the backstage) is a logical child, so the regions inside it find the window's region manager.
-        public object Menu
+        protected override void OnInitialized(EventArgs e)
         {
-            get { return _menu; }
-            set
+            base.OnInitialized(e);
+            if (Menu != null)
             {
-                RemoveLogicalChild(_menu);
-                _menu = value;
-                AddLogicalChild(value);
+                Items.Add(new TabItem { Header = (Menu as HeaderedContentControl)?.Header, Content = Menu });
             }
         }
 
@@ -31,7 +29,10 @@ namespace Fluent
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);
-            SelectedTabChanged?.Invoke(this, e);
+            if (IsLoaded)
+            {
+                SelectedTabChanged?.Invoke(this, e);
+            }
         }
     }
 }

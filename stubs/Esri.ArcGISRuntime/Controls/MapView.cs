@@ -72,6 +72,12 @@ namespace Esri.ArcGISRuntime.Controls
     public class MapView : Control
     {
         private const double MetersPerInch = 0.0254;
+
+        // Nothing is rendered; a transparent surface lets the view receive the mouse.
+        protected override void OnRender(System.Windows.Media.DrawingContext drawingContext)
+        {
+            drawingContext.DrawRectangle(System.Windows.Media.Brushes.Transparent, null, new Rect(RenderSize));
+        }
         private const double Dpi = 96;
 
         private MapPoint _center;
