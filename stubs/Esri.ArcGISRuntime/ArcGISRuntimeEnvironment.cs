@@ -47,7 +47,7 @@ namespace Esri.ArcGISRuntime
         {
         }
 
-        public LicenseLevel Level { get; private set; } = LicenseLevel.Developer;
+        public LicenseLevel Level { get; } = LicenseLevel.Developer;
 
         public void SetLicense(LicenseInfo licenseInfo)
         {

@@ -1,7 +1,6 @@
 // Stand-in for Esri ArcGIS Runtime 10.2 Toolkit (feature data form): a WPF control that holds the
 // feature it shows. It draws no fields and takes no input, so it never has edits to apply or reset.
 using System;
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Esri.ArcGISRuntime.Data;
@@ -10,23 +9,9 @@ namespace Esri.ArcGISRuntime.Toolkit.Controls
 {
     public class FeatureDataForm : Control
     {
-        public static readonly DependencyProperty GeodatabaseFeatureProperty =
-            DependencyProperty.Register(nameof(GeodatabaseFeature), typeof(GeodatabaseFeature), typeof(FeatureDataForm));
+        public GeodatabaseFeature GeodatabaseFeature { get; set; }
 
-        public static readonly DependencyProperty IsReadOnlyProperty =
-            DependencyProperty.Register(nameof(IsReadOnly), typeof(bool), typeof(FeatureDataForm));
-
-        public GeodatabaseFeature GeodatabaseFeature
-        {
-            get { return (GeodatabaseFeature)GetValue(GeodatabaseFeatureProperty); }
-            set { SetValue(GeodatabaseFeatureProperty, value); }
-        }
-
-        public bool IsReadOnly
-        {
-            get { return (bool)GetValue(IsReadOnlyProperty); }
-            set { SetValue(IsReadOnlyProperty, value); }
-        }
+        public bool IsReadOnly { get; set; }
 
         /// <summary>Undoes pending edits; the stand-in never has any.</summary>
         public ICommand ResetCommand { get; } = new RoutedCommand();

@@ -13,7 +13,7 @@ namespace Esri.ArcGISRuntime.Toolkit.Controls
             DependencyProperty.Register(nameof(Layers), typeof(IEnumerable<Layer>), typeof(Legend));
 
         public static readonly DependencyProperty ScaleProperty =
-            DependencyProperty.Register(nameof(Scale), typeof(double), typeof(Legend), new PropertyMetadata(double.NaN));
+            DependencyProperty.Register(nameof(Scale), typeof(double), typeof(Legend));
 
         public IEnumerable<Layer> Layers
         {

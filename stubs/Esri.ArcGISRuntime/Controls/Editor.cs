@@ -24,17 +24,17 @@ namespace Esri.ArcGISRuntime.Controls
 
     public class EditorConfiguration
     {
-        public bool AllowAddVertex { get; set; } = true;
+        public bool AllowAddVertex { get; set; }
 
-        public bool AllowDeleteVertex { get; set; } = true;
+        public bool AllowDeleteVertex { get; set; }
 
-        public bool AllowMoveGeometry { get; set; } = true;
+        public bool AllowMoveGeometry { get; set; }
 
-        public bool AllowMoveVertex { get; set; } = true;
+        public bool AllowMoveVertex { get; set; }
 
-        public bool AllowRotateGeometry { get; set; } = true;
+        public bool AllowRotateGeometry { get; set; }
 
-        public bool AllowScaleGeometry { get; set; } = true;
+        public bool AllowScaleGeometry { get; set; }
 
         public bool MaintainAspectRatio { get; set; }
     }
@@ -46,15 +46,13 @@ namespace Esri.ArcGISRuntime.Controls
 
         public Editor()
         {
-            Complete = new Command(this, () => _request != null && _geometry != null, () =>
+            Complete = new Command(() => _request != null && _geometry != null, () =>
             {
                 var geometry = _geometry;
                 End(r => r.TrySetResult(geometry));
             });
-            Cancel = new Command(this, () => _request != null, () => End(r => r.TrySetCanceled()));
+            Cancel = new Command(() => _request != null, () => End(r => r.TrySetCanceled()));
         }
-
-        private event EventHandler StateChanged;
 
         public bool IsActive => _request != null;
 
@@ -62,7 +60,7 @@ namespace Esri.ArcGISRuntime.Controls
 
         public ICommand Cancel { get; }
 
-        public EditorConfiguration EditorConfiguration { get; set; } = new EditorConfiguration();
+        public EditorConfiguration EditorConfiguration { get; } = new EditorConfiguration();
 
         public Task<Geometry.Geometry> RequestShapeAsync(DrawShape shape)
         {
@@ -80,7 +78,6 @@ namespace Esri.ArcGISRuntime.Controls
             _request?.TrySetCanceled();
             _request = new TaskCompletionSource<Geometry.Geometry>();
             _geometry = geometry;
-            StateChanged?.Invoke(this, EventArgs.Empty);
             return _request.Task;
         }
 
@@ -89,7 +86,6 @@ namespace Esri.ArcGISRuntime.Controls
             var request = _request;
             _request = null;
             _geometry = null;
-            StateChanged?.Invoke(this, EventArgs.Empty);
             finish(request);
         }
 
@@ -98,14 +94,18 @@ namespace Esri.ArcGISRuntime.Controls
             private readonly Func<bool> _canExecute;
             private readonly Action _execute;
 
-            public Command(Editor editor, Func<bool> canExecute, Action execute)
+            public Command(Func<bool> canExecute, Action execute)
             {
                 _canExecute = canExecute;
                 _execute = execute;
-                editor.StateChanged += (s, e) => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             }
 
-            public event EventHandler CanExecuteChanged;
+            // Nothing listens: the callers ask CanExecute before they execute.
+            public event EventHandler CanExecuteChanged
+            {
+                add { }
+                remove { }
+            }
 
             public bool CanExecute(object parameter)
             {

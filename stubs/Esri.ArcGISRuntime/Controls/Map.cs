@@ -1,7 +1,6 @@
 // Stand-in for Esri ArcGIS Runtime 10.2 (map, viewpoints, graphics overlays): they hold the layers,
 // graphics and settings they are given. Hit tests compare the graphics' screen bounds (geometry
 // extent widened by the marker size) with the tested point or rectangle.
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -32,7 +31,7 @@ namespace Esri.ArcGISRuntime.Controls
     {
         public LayerCollection Layers { get; } = new LayerCollection();
 
-        public SpatialReference SpatialReference { get; set; }
+        public SpatialReference SpatialReference { get; }
 
         public Viewpoint InitialViewpoint { get; set; }
     }
@@ -41,7 +40,7 @@ namespace Esri.ArcGISRuntime.Controls
     {
         public string ID { get; set; }
 
-        public double Opacity { get; set; } = 1.0;
+        public double Opacity { get; set; }
 
         public GraphicCollection Graphics { get; } = new GraphicCollection();
 

@@ -2,7 +2,6 @@
 // resolution (map units per pixel) over its actual size and converts between screen and map
 // coordinates with them. It renders nothing; navigation completes at once.
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -23,46 +22,46 @@ namespace Esri.ArcGISRuntime.Controls
 
     public class RotationOptions
     {
-        public bool IsEnabled { get; set; } = true;
+        public bool IsEnabled { get; set; }
     }
 
     public class PanOptions
     {
-        public bool IsEnabled { get; set; } = true;
+        public bool IsEnabled { get; set; }
 
-        public bool IsDragEnabled { get; set; } = true;
+        public bool IsDragEnabled { get; set; }
 
-        public bool IsKeyboardEnabled { get; set; } = true;
+        public bool IsKeyboardEnabled { get; set; }
 
-        public bool IsFlickEnabled { get; set; } = true;
+        public bool IsFlickEnabled { get; set; }
 
-        public bool IsStylusEnabled { get; set; } = true;
+        public bool IsStylusEnabled { get; set; }
     }
 
     public class ZoomOptions
     {
-        public bool IsEnabled { get; set; } = true;
+        public bool IsEnabled { get; set; }
 
-        public bool IsDoubleTappedEnabled { get; set; } = true;
+        public bool IsDoubleTappedEnabled { get; set; }
 
-        public bool IsKeyboardEnabled { get; set; } = true;
+        public bool IsKeyboardEnabled { get; set; }
 
-        public bool IsZoomBoxEnabled { get; set; } = true;
+        public bool IsZoomBoxEnabled { get; set; }
 
-        public bool IsPinchEnabled { get; set; } = true;
+        public bool IsPinchEnabled { get; set; }
 
-        public bool IsStylusEnabled { get; set; } = true;
+        public bool IsStylusEnabled { get; set; }
 
-        public bool IsTwoFingerTapEnabled { get; set; } = true;
+        public bool IsTwoFingerTapEnabled { get; set; }
 
-        public bool IsMouseWheelEnabled { get; set; } = true;
+        public bool IsMouseWheelEnabled { get; set; }
     }
 
     public class InteractionOptions
     {
-        public bool IsEnabled { get; set; } = true;
+        public bool IsEnabled { get; set; }
 
-        public RotationOptions RotationOptions { get; set; } = new RotationOptions();
+        public RotationOptions RotationOptions { get; set; }
 
         public PanOptions PanOptions { get; set; } = new PanOptions();
 
@@ -82,7 +81,6 @@ namespace Esri.ArcGISRuntime.Controls
 
         private MapPoint _center;
         private double _unitsPerPixel = double.NaN;
-        private SpatialReference _viewSpatialReference;
 
         public Map Map { get; set; }
 
@@ -91,7 +89,7 @@ namespace Esri.ArcGISRuntime.Controls
         /// <summary>Largest scale denominator the view zooms out to; NaN for no limit.</summary>
         public double MinScale { get; set; } = double.NaN;
 
-        public bool WrapAround { get; set; }
+        public bool WrapAround { get; }
 
         public InteractionOptions InteractionOptions { get; } = new InteractionOptions();
 
@@ -101,9 +99,8 @@ namespace Esri.ArcGISRuntime.Controls
 
         public event EventHandler<MapViewInputEventArgs> MapViewTapped;
 
-        /// <summary>The map's spatial reference, else its first layer's, else that of the first geometry the view was set to.</summary>
-        public SpatialReference SpatialReference =>
-            Map?.SpatialReference ?? Map?.Layers.Select(l => l.DefaultSpatialReference).FirstOrDefault(s => s != null) ?? _viewSpatialReference;
+        /// <summary>That of the first geometry the view was set to (the stand-in's map and layers have none).</summary>
+        public SpatialReference SpatialReference { get; private set; }
 
         public double UnitsPerPixel => _unitsPerPixel;
 
@@ -153,10 +150,10 @@ namespace Esri.ArcGISRuntime.Controls
             return new Point(PixelWidth / 2 + (location.X - _center.X) / _unitsPerPixel, PixelHeight / 2 - (location.Y - _center.Y) / _unitsPerPixel);
         }
 
-        /// <summary>Initialises every layer of the map (the stand-in's layers load nothing).</summary>
+        /// <summary>The stand-in's layers load nothing, so they are loaded at once.</summary>
         public Task LayersLoadedAsync()
         {
-            return Map == null ? Task.FromResult(0) : Task.WhenAll(Map.Layers.ToList().Select(l => l.InitializeAsync()));
+            return Task.FromResult(0);
         }
 
         /// <summary>Centres on a point, or fits the extent of any other geometry into the view.</summary>
@@ -164,7 +161,7 @@ namespace Esri.ArcGISRuntime.Controls
         {
             if (SpatialReference == null)
             {
-                _viewSpatialReference = geometry.SpatialReference;
+                SpatialReference = geometry.SpatialReference;
             }
             if (geometry is MapPoint point)
             {

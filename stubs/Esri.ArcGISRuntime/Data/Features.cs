@@ -1,6 +1,5 @@
 // Stand-in for Esri ArcGIS Runtime 10.2 (data): features hold their geometry and attributes;
 // tables hold no rows (the stand-in reads no geodatabase, shapefile or feature service data).
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
@@ -48,13 +47,6 @@ namespace Esri.ArcGISRuntime.Data
 
     public class ServiceFeatureTable : FeatureTable
     {
-        public ServiceFeatureTable(Uri serviceUri)
-        {
-            ServiceUri = serviceUri;
-        }
-
-        internal Uri ServiceUri { get; }
-
         public OutFields OutFields { get; set; }
     }
 

@@ -122,7 +122,7 @@ namespace Esri.ArcGISRuntime.Geometry
             bool south = utmConversionMode == UtmConversionMode.LatitudeBandIndicators ? letter < 'N' : letter == 'S';
             double northing = double.Parse(m.Groups[4].Value, Inv) - (south ? 10000000 : 0);
             Projection.InverseTm(double.Parse(m.Groups[3].Value, Inv) - 500000, northing, zone * 6 - 183, out double lon, out double lat);
-            return Result(lon, lat, spatialReference);
+            return Projection.FromLonLat(lon, lat, spatialReference);
         }
 
         public static MapPoint FromMgrs(string coordinates, SpatialReference spatialReference, MgrsConversionMode mgrsConversionMode)
@@ -149,7 +149,7 @@ namespace Esri.ArcGISRuntime.Geometry
                 northing += 2000000;
             }
             Projection.InverseTm(easting - 500000, northing - (south ? 10000000 : 0), zone * 6 - 183, out double lon, out double lat);
-            return Result(lon, lat, spatialReference);
+            return Projection.FromLonLat(lon, lat, spatialReference);
         }
 
         public static MapPoint FromGars(string coordinates, SpatialReference spatialReference, GarsConversionMode garsConversionMode)
@@ -176,7 +176,7 @@ namespace Esri.ArcGISRuntime.Geometry
             {
                 throw new FormatException("No GARS cell: " + coordinates);
             }
-            return Result(lon + size / 2, lat + size / 2, spatialReference);
+            return Projection.FromLonLat(lon + size / 2, lat + size / 2, spatialReference);
         }
 
         public static MapPoint FromGeoref(string coordinates, SpatialReference spatialReference)
@@ -192,7 +192,7 @@ namespace Esri.ArcGISRuntime.Geometry
                 lon += int.Parse(digits.Substring(0, half), Inv) / scale;
                 lat += int.Parse(digits.Substring(half), Inv) / scale;
             }
-            return Result(lon, lat, spatialReference);
+            return Projection.FromLonLat(lon, lat, spatialReference);
         }
 
         private static void LonLat(MapPoint point, out double lon, out double lat)
@@ -245,7 +245,7 @@ namespace Esri.ArcGISRuntime.Geometry
         private static Match Match(string text, string pattern)
         {
             // Spaces only matter between UTM easting and northing; the other notations drop them.
-            string trimmed = (text ?? "").Trim().ToUpperInvariant();
+            string trimmed = text.Trim();
             var m = Regex.Match(pattern.Contains(@"\s") ? trimmed : Regex.Replace(trimmed, @"\s", ""), pattern);
             if (!m.Success)
             {
@@ -257,9 +257,8 @@ namespace Esri.ArcGISRuntime.Geometry
         /// <summary>Reads one number per coordinate (parts 1), two (degrees, minutes) or three (and seconds).</summary>
         private static MapPoint FromAngles(string text, SpatialReference spatialReference, int parts)
         {
-            var numbers = Regex.Matches(text ?? "", @"-?\d+(?:[.,]\d+)?").Cast<Match>()
-                .Select(m => double.Parse(m.Value.Replace(',', '.'), Inv)).ToList();
-            var hemispheres = Regex.Matches((text ?? "").ToUpperInvariant(), "[NSEW]").Cast<Match>().Select(m => m.Value[0]).ToList();
+            var numbers = Regex.Matches(text, @"-?\d+(?:\.\d+)?").Cast<Match>().Select(m => double.Parse(m.Value, Inv)).ToList();
+            var hemispheres = Regex.Matches(text, "[NSEW]").Cast<Match>().Select(m => m.Value[0]).ToList();
             if (numbers.Count != 2 * parts || (hemispheres.Count != 0 && hemispheres.Count != 2))
             {
                 throw new FormatException("Unrecognised coordinate notation: " + text);
@@ -280,7 +279,7 @@ namespace Esri.ArcGISRuntime.Geometry
             {
                 throw new FormatException("Coordinates out of range: " + text);
             }
-            return Result(lon, lat, spatialReference);
+            return Projection.FromLonLat(lon, lat, spatialReference);
         }
 
         private static double Angle(System.Collections.Generic.List<double> numbers, int start, int parts)
@@ -291,11 +290,6 @@ namespace Esri.ArcGISRuntime.Geometry
                 value += Math.Abs(numbers[start + i]) / Math.Pow(60, i);
             }
             return numbers[start] < 0 ? -value : value;
-        }
-
-        private static MapPoint Result(double lon, double lat, SpatialReference spatialReference)
-        {
-            return Projection.FromLonLat(lon, lat, spatialReference ?? SpatialReferences.Wgs84);
         }
     }
 }

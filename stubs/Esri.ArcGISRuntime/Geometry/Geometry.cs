@@ -1,7 +1,6 @@
 // Stand-in for Esri ArcGIS Runtime 10.2 (geometry): geometries hold the coordinates they are given;
 // extents are computed from them. No engine behind it.
 using System;
-using System.Globalization;
 
 namespace Esri.ArcGISRuntime.Geometry
 {
@@ -44,11 +43,6 @@ namespace Esri.ArcGISRuntime.Geometry
         public override GeometryType GeometryType => GeometryType.Point;
 
         public override Envelope Extent => new Envelope(X, Y, X, Y, SpatialReference);
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "MapPoint[X={0}, Y={1}, Wkid={2}]", X, Y, SpatialReference?.Wkid);
-        }
     }
 
     public sealed class Envelope : Geometry
@@ -84,18 +78,12 @@ namespace Esri.ArcGISRuntime.Geometry
         public bool IsEqual(Geometry other)
         {
             return other is Envelope e && e.XMin == XMin && e.YMin == YMin && e.XMax == XMax && e.YMax == YMax
-                && Equals(e.SpatialReference, SpatialReference);
+                && e.SpatialReference?.Wkid == SpatialReference?.Wkid;
         }
 
         public MapPoint GetCenter()
         {
             return new MapPoint((XMin + XMax) / 2, (YMin + YMax) / 2, SpatialReference);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "Envelope[XMin={0}, YMin={1}, XMax={2}, YMax={3}, Wkid={4}]",
-                XMin, YMin, XMax, YMax, SpatialReference?.Wkid);
         }
     }
 }

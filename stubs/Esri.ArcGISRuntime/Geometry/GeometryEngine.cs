@@ -13,19 +13,17 @@ namespace Esri.ArcGISRuntime.Geometry
         Geodesic
     }
 
+    /// <summary>Only metres are known: every length is taken as metres.</summary>
     public sealed class LinearUnit
     {
-        internal LinearUnit(double metersPerUnit)
+        internal LinearUnit()
         {
-            MetersPerUnit = metersPerUnit;
         }
-
-        internal double MetersPerUnit { get; }
     }
 
     public static class LinearUnits
     {
-        public static LinearUnit Meters { get; } = new LinearUnit(1.0);
+        public static LinearUnit Meters { get; } = new LinearUnit();
     }
 
     public class GeodesicEllipseParameters
@@ -48,12 +46,12 @@ namespace Esri.ArcGISRuntime.Geometry
 
         public double SemiAxis2Length { get; set; }
 
-        public LinearUnit LinearUnit { get; set; } = LinearUnits.Meters;
+        public LinearUnit LinearUnit { get; set; }
 
         /// <summary>Direction of the first semi-axis, degrees clockwise from north.</summary>
         public double AxisDirection { get; set; }
 
-        public int MaxPointCount { get; set; } = 10000;
+        public int MaxPointCount { get; set; }
 
         public double MaxSegmentLength { get; set; }
     }
@@ -104,8 +102,7 @@ namespace Esri.ArcGISRuntime.Geometry
 
         public static Geometry GeodesicEllipse(GeodesicEllipseParameters parameters)
         {
-            double a = parameters.SemiAxis1Length * parameters.LinearUnit.MetersPerUnit;
-            double b = parameters.SemiAxis2Length * parameters.LinearUnit.MetersPerUnit;
+            double a = parameters.SemiAxis1Length, b = parameters.SemiAxis2Length;
             int count = PointCount(parameters, 2 * Math.PI * Math.Sqrt((a * a + b * b) / 2));
             var points = new List<MapPoint>();
             for (int i = 0; i < count; i++)
@@ -117,10 +114,9 @@ namespace Esri.ArcGISRuntime.Geometry
 
         public static Geometry GeodesicSector(GeodesicSectorParameters parameters)
         {
-            double a = parameters.SemiAxis1Length * parameters.LinearUnit.MetersPerUnit;
-            double b = parameters.SemiAxis2Length * parameters.LinearUnit.MetersPerUnit;
+            double a = parameters.SemiAxis1Length, b = parameters.SemiAxis2Length;
             double arc = Math.Abs(parameters.SectorAngle) / 360 * 2 * Math.PI * Math.Sqrt((a * a + b * b) / 2);
-            int count = Math.Max(2, PointCount(parameters, arc));
+            int count = PointCount(parameters, arc);
             var points = new List<MapPoint>();
             for (int i = 0; i < count; i++)
             {
@@ -218,23 +214,13 @@ namespace Esri.ArcGISRuntime.Geometry
             switch (geometry)
             {
                 case Multipart multipart:
-                    return multipart.PointParts.ToList();
-                case Envelope envelope:
-                    var corners = Corners(envelope);
-                    corners.Add(corners[0]);
-                    return new List<List<MapPoint>> { corners };
+                    return multipart.Parts.Select(p => p.GetPoints().ToList()).ToList();
+                case Envelope e:
+                    // Its corners clockwise from the lower left, as a closed ring.
+                    return Parts(new Polygon(new[] { new MapPoint(e.XMin, e.YMin, null), new MapPoint(e.XMin, e.YMax, null),
+                        new MapPoint(e.XMax, e.YMax, null), new MapPoint(e.XMax, e.YMin, null) }, e.SpatialReference), out closed);
             }
             return new List<List<MapPoint>>();
-        }
-
-        /// <summary>Corners of an envelope, clockwise from the lower left.</summary>
-        private static List<MapPoint> Corners(Envelope e)
-        {
-            return new List<MapPoint>
-            {
-                new MapPoint(e.XMin, e.YMin, e.SpatialReference), new MapPoint(e.XMin, e.YMax, e.SpatialReference),
-                new MapPoint(e.XMax, e.YMax, e.SpatialReference), new MapPoint(e.XMax, e.YMin, e.SpatialReference)
-            };
         }
 
         private static double Measure(MapPoint p1, MapPoint p2)
@@ -280,9 +266,9 @@ namespace Esri.ArcGISRuntime.Geometry
 
         private static int PointCount(GeodesicEllipseParameters parameters, double length)
         {
-            double maxSegment = parameters.MaxSegmentLength * parameters.LinearUnit.MetersPerUnit;
+            double maxSegment = parameters.MaxSegmentLength;
             int count = maxSegment > 0 ? (int)Math.Ceiling(length / maxSegment) : 360;
-            return Math.Max(8, parameters.MaxPointCount > 0 ? Math.Min(count, parameters.MaxPointCount) : count);
+            return Math.Max(8, Math.Min(count, parameters.MaxPointCount));
         }
 
         /// <summary>Point of the ellipse at an angle (degrees clockwise) from its first axis.</summary>

@@ -51,17 +51,8 @@ namespace Esri.ArcGISRuntime.Geometry
         }
     }
 
-    public sealed class ReadOnlyPartCollection : ReadOnlyCollection<ReadOnlySegmentCollection>
-    {
-        internal ReadOnlyPartCollection(IList<ReadOnlySegmentCollection> parts) : base(parts)
-        {
-        }
-    }
-
     public abstract class Multipart : Geometry
     {
-        private readonly List<List<MapPoint>> _parts;
-
         internal Multipart(IEnumerable<IEnumerable<MapPoint>> parts, SpatialReference spatialReference, bool closed)
             : this(parts.Select(p => p.ToList()).ToList(), spatialReference, closed)
         {
@@ -70,7 +61,7 @@ namespace Esri.ArcGISRuntime.Geometry
         private Multipart(List<List<MapPoint>> parts, SpatialReference spatialReference, bool closed)
             : base(spatialReference ?? parts.SelectMany(p => p).Select(p => p.SpatialReference).FirstOrDefault(r => r != null))
         {
-            _parts = new List<List<MapPoint>>();
+            var segments = new List<ReadOnlySegmentCollection>();
             foreach (var part in parts)
             {
                 var points = part.Select(p => new MapPoint(p.X, p.Y, SpatialReference)).ToList();
@@ -78,20 +69,18 @@ namespace Esri.ArcGISRuntime.Geometry
                 {
                     points.Add(points[0]);
                 }
-                _parts.Add(points);
+                segments.Add(new ReadOnlySegmentCollection(points.AsReadOnly()));
             }
-            Parts = new ReadOnlyPartCollection(_parts.Select(p => new ReadOnlySegmentCollection(p.AsReadOnly())).ToList());
+            Parts = segments.AsReadOnly();
         }
 
-        public ReadOnlyPartCollection Parts { get; }
-
-        internal IEnumerable<List<MapPoint>> PointParts => _parts;
+        public IReadOnlyList<ReadOnlySegmentCollection> Parts { get; }
 
         public override Envelope Extent
         {
             get
             {
-                var all = _parts.SelectMany(p => p).ToList();
+                var all = Parts.SelectMany(p => p.GetPoints()).ToList();
                 if (all.Count == 0)
                 {
                     return null;

@@ -34,21 +34,6 @@ namespace Esri.ArcGISRuntime.Geometry
                 return 0;
             }
         }
-
-        public override bool Equals(object obj)
-        {
-            return obj is SpatialReference other && other.Wkid == Wkid;
-        }
-
-        public override int GetHashCode()
-        {
-            return Wkid;
-        }
-
-        public override string ToString()
-        {
-            return "SpatialReference[Wkid=" + Wkid + "]";
-        }
     }
 
     public static class SpatialReferences

@@ -49,7 +49,7 @@ namespace Esri.ArcGISRuntime.Layers
 
         public int WordWrapLength { get; set; }
 
-        public bool IsVisible { get; set; } = true;
+        public bool IsVisible { get; set; }
 
         public string WhereClause { get; set; }
     }

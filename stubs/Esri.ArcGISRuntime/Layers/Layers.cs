@@ -21,11 +21,11 @@ namespace Esri.ArcGISRuntime.Layers
 
         public bool IsVisible { get; set; } = true;
 
-        public double Opacity { get; set; } = 1.0;
+        public double Opacity { get; set; }
 
-        public double MinScale { get; set; } = double.NaN;
+        public double MinScale { get; } = double.NaN;
 
-        public double MaxScale { get; set; } = double.NaN;
+        public double MaxScale { get; } = double.NaN;
 
         public SpatialReference DefaultSpatialReference { get; }
 
@@ -59,7 +59,8 @@ namespace Esri.ArcGISRuntime.Layers
         string QueryCopyright(Envelope extent, double scale, string separator);
     }
 
-    public class ArcGISTiledMapServiceLayer : Layer
+    /// <summary>What the tiled and the dynamic map service layer share.</summary>
+    public abstract class MapServiceLayer : Layer
     {
         public string ServiceUri { get; set; }
 
@@ -71,18 +72,13 @@ namespace Esri.ArcGISRuntime.Layers
         }
     }
 
-    public class ArcGISDynamicMapServiceLayer : Layer
+    public class ArcGISTiledMapServiceLayer : MapServiceLayer
     {
-        public string ServiceUri { get; set; }
+    }
 
-        public MapServiceInfo ServiceInfo { get; }
-
+    public class ArcGISDynamicMapServiceLayer : MapServiceLayer
+    {
         public IEnumerable<int> VisibleLayers { get; set; }
-
-        public Task<AllLayersServiceInfo> GetAllDetailsAsync()
-        {
-            return Task.FromResult(new AllLayersServiceInfo());
-        }
     }
 
     public class ArcGISImageServiceLayer : Layer
@@ -102,7 +98,7 @@ namespace Esri.ArcGISRuntime.Layers
     {
         public FeatureLayer(Uri serviceUri)
         {
-            FeatureTable = new ServiceFeatureTable(serviceUri);
+            FeatureTable = new ServiceFeatureTable();
         }
 
         public FeatureLayer(FeatureTable featureTable)
@@ -114,22 +110,19 @@ namespace Esri.ArcGISRuntime.Layers
 
         public Renderer Renderer { get; set; }
 
-        private readonly HashSet<long> _selectedFeatureIds = new HashSet<long>();
-
         /// <summary>The stand-in draws no features, so no feature lies under the given rectangle.</summary>
         public Task<long[]> HitTestAsync(Controls.MapView mapView, System.Windows.Rect rect, int maxHits)
         {
             return Task.FromResult(new long[0]);
         }
 
+        /// <summary>The stand-in draws no selection.</summary>
         public void SelectFeatures(long[] featureIds)
         {
-            _selectedFeatureIds.UnionWith(featureIds);
         }
 
         public void ClearSelection()
         {
-            _selectedFeatureIds.Clear();
         }
     }
 }

@@ -8,12 +8,9 @@ namespace Esri.ArcGISRuntime.LocalServices
     {
         public LocalMapService(string path)
         {
-            Path = path;
         }
 
-        internal string Path { get; }
-
-        public string UrlMapService { get; private set; }
+        public string UrlMapService { get; }
 
         public Task StartAsync()
         {

@@ -81,12 +81,16 @@ namespace Esri.ArcGISRuntime.Symbology
         public double YOffset { get; set; }
     }
 
-    public class SimpleMarkerSymbol : MarkerSymbol
+    /// <summary>A simple symbol: a colour and a style of its kind.</summary>
+    public abstract class SimpleSymbol<TStyle> : Symbol
     {
         public Color Color { get; set; }
 
-        public SimpleMarkerStyle Style { get; set; }
+        public TStyle Style { get; set; }
+    }
 
+    public class SimpleMarkerSymbol : SimpleSymbol<SimpleMarkerStyle>
+    {
         public double Size { get; set; }
     }
 
@@ -106,21 +110,13 @@ namespace Esri.ArcGISRuntime.Symbology
         }
     }
 
-    public class SimpleLineSymbol : Symbol
+    public class SimpleLineSymbol : SimpleSymbol<SimpleLineStyle>
     {
-        public Color Color { get; set; }
-
-        public SimpleLineStyle Style { get; set; }
-
         public double Width { get; set; }
     }
 
-    public class SimpleFillSymbol : Symbol
+    public class SimpleFillSymbol : SimpleSymbol<SimpleFillStyle>
     {
-        public Color Color { get; set; }
-
-        public SimpleFillStyle Style { get; set; }
-
         public SimpleLineSymbol Outline { get; set; }
     }
 

@@ -14,10 +14,7 @@ namespace Esri.ArcGISRuntime.Tasks.Geocoding
     {
         public OnlineLocatorFindParameters(string text)
         {
-            Text = text;
         }
-
-        internal string Text { get; }
 
         public SpatialReference OutSpatialReference { get; set; }
 
@@ -38,12 +35,9 @@ namespace Esri.ArcGISRuntime.Tasks.Geocoding
         public OnlineLocatorTask(Uri serviceUri, string token)
         {
             ServiceUri = serviceUri;
-            Token = token;
         }
 
         internal Uri ServiceUri { get; }
-
-        internal string Token { get; }
 
         public Task<IList<LocatorFindResult>> FindAsync(OnlineLocatorFindParameters parameters, CancellationToken cancellationToken)
         {

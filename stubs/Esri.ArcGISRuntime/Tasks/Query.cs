@@ -1,5 +1,4 @@
 // Stand-in for Esri ArcGIS Runtime 10.2 (query task parameters): the list of fields a query asks for.
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 namespace Esri.ArcGISRuntime.Tasks.Query
