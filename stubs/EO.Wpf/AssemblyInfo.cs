@@ -2,4 +2,3 @@
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://www.essentialobjects.com/wpf/", "EO.Wpf")]
-[assembly: XmlnsDefinition("http://www.essentialobjects.com/wpf/", "EO.Wpf.Gauge")]

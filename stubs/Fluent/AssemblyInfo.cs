@@ -2,4 +2,3 @@
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("urn:fluent-ribbon", "Fluent")]
-[assembly: XmlnsPrefix("urn:fluent-ribbon", "Fluent")]

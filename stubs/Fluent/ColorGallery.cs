@@ -7,22 +7,8 @@ namespace Fluent
 {
     public class ColorGallery : Control
     {
-        private Color? _selectedColor;
-
         public event RoutedEventHandler SelectedColorChanged;
 
-        public Color? SelectedColor
-        {
-            get { return _selectedColor; }
-            set
-            {
-                if (_selectedColor == value)
-                {
-                    return;
-                }
-                _selectedColor = value;
-                SelectedColorChanged?.Invoke(this, new RoutedEventArgs());
-            }
-        }
+        public Color? SelectedColor { get; set; }
     }
 }

@@ -22,7 +22,6 @@ namespace Fluent
 
         public RibbonTabItem SelectedTabItem
         {
-            get { return SelectedItem as RibbonTabItem; }
             set { SelectedItem = value; }
         }
 

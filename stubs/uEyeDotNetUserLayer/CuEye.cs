@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using uEyeDotNetUserLayer.DEFINES;
 
 namespace uEyeDotNetUserLayer
@@ -21,9 +22,8 @@ namespace uEyeDotNetUserLayer
 		};
 
 		internal Dictionary<string, int> values = new Dictionary<string, int>(Defaults);
-		internal int nextMemoryID, activeMemoryID, messageWindow;
+		internal int nextMemoryID, activeMemoryID;
 		internal bool capturing;
-		internal DISPLAY_MODE displayMode;
 
 		public Device Device { get; }
 		public Parameter Parameter { get; }
@@ -39,17 +39,17 @@ namespace uEyeDotNetUserLayer
 
 		public CuEye()
 		{
-			Device = new Device { eye = this };
+			Device = new Device();
 			Parameter = new Parameter { eye = this };
 			Memory = new Memory { eye = this };
-			Display = new Display { eye = this, Mode = new DisplayMode { eye = this }, DisplayImage = new DisplayImage { eye = this } };
+			Display = new Display { Mode = new DisplayMode(), DisplayImage = new DisplayImage() };
 			Acquisition = new Acquisition { eye = this };
-			Information = new Information { eye = this };
-			Gain = new Gain { eye = this, Hardware = new GainHardware { eye = this, Scaled = new GainScaled { eye = this } } };
+			Information = new Information();
+			Gain = new Gain { Hardware = new GainHardware { Scaled = new GainScaled { eye = this } } };
 			SoftwareGamma = new SoftwareGamma { eye = this };
-			Size = new Size { eye = this, AOI = new SizeAOI { eye = this } };
+			Size = new Size { AOI = new SizeAOI { eye = this } };
 			RopEffect = new RopEffect { eye = this };
-			EnableMessage = new EnableMessage { eye = this };
+			EnableMessage = new EnableMessage();
 		}
 	}
 
@@ -58,43 +58,34 @@ namespace uEyeDotNetUserLayer
 		internal CuEye eye;
 	}
 
-	public class Device : CameraPart
+	public class Device
 	{
-		/// <summary>Opens the camera with its default settings.</summary>
+		/// <summary>The simulated camera is open from its creation on, with its default settings.</summary>
 		public void Init(int cameraID, int windowHandle)
 		{
-			eye.values = new Dictionary<string, int>(CuEye.Defaults);
 		}
 
 		public void Exit()
 		{
-			eye.capturing = false;
 		}
 	}
 
 	public class Parameter : CameraPart
 	{
-		/// <summary>Writes the settings as Name=value lines; false when the file cannot be written.</summary>
-		public bool Save(string fileName)
+		/// <summary>Writes the settings as Name=value lines; a file that cannot be written is left.</summary>
+		public void Save(string fileName)
 		{
-			List<string> lines = new List<string>();
-			foreach (KeyValuePair<string, int> value in eye.values)
-			{
-				lines.Add(value.Key + "=" + value.Value);
-			}
 			try
 			{
-				File.WriteAllLines(fileName, lines);
-				return true;
+				File.WriteAllLines(fileName, eye.values.Select(value => value.Key + "=" + value.Value));
 			}
 			catch (IOException)
 			{
-				return false;
 			}
 		}
 
-		/// <summary>Reads the settings Save wrote; false (settings unchanged) when the file cannot be read.</summary>
-		public bool Load(string fileName)
+		/// <summary>Reads the settings Save wrote; settings stay unchanged when the file cannot be read.</summary>
+		public void Load(string fileName)
 		{
 			string[] lines;
 			try
@@ -103,7 +94,7 @@ namespace uEyeDotNetUserLayer
 			}
 			catch (IOException)
 			{
-				return false;
+				return;
 			}
 			foreach (string line in lines)
 			{
@@ -114,9 +105,6 @@ namespace uEyeDotNetUserLayer
 					eye.values[pair[0]] = value;
 				}
 			}
-			// A file written by hand may hold an area the sensor cannot take.
-			eye.Size.AOI.Set(eye.values["AoiLeft"], eye.values["AoiTop"], eye.values["AoiWidth"], eye.values["AoiHeight"]);
-			return true;
 		}
 
 		public void ResetToDefault()
@@ -136,12 +124,9 @@ namespace uEyeDotNetUserLayer
 			}
 		}
 
+		/// <summary>The next AllocateDefault makes the new memory the active one.</summary>
 		public void Free(int memoryID)
 		{
-			if (eye.activeMemoryID == memoryID)
-			{
-				eye.activeMemoryID = 0;
-			}
 		}
 
 		public void GetActive(ref int memoryID)
@@ -150,21 +135,21 @@ namespace uEyeDotNetUserLayer
 		}
 	}
 
-	public class Display : CameraPart
+	public class Display
 	{
 		public DisplayMode Mode { get; internal set; }
 		public DisplayImage DisplayImage { get; internal set; }
 	}
 
-	public class DisplayMode : CameraPart
+	public class DisplayMode
 	{
+		/// <summary>The simulated camera draws nothing, in any mode.</summary>
 		public void Set(DISPLAY_MODE mode)
 		{
-			eye.displayMode = mode;
 		}
 	}
 
-	public class DisplayImage : CameraPart
+	public class DisplayImage
 	{
 		/// <summary>The simulated camera has no image, so nothing is drawn into the window.</summary>
 		public void Set(int memoryID, int windowHandle, int mode)
@@ -179,10 +164,9 @@ namespace uEyeDotNetUserLayer
 			eye.capturing = true;
 		}
 
-		/// <summary>Takes a single frame, so the camera does not stay in capture.</summary>
+		/// <summary>Takes a single frame while not in capture; the simulated camera has none to take.</summary>
 		public void Freeze(AcqMode mode)
 		{
-			eye.capturing = false;
 		}
 
 		public void Stop(AcqMode mode)
@@ -196,7 +180,7 @@ namespace uEyeDotNetUserLayer
 		}
 	}
 
-	public class Information : CameraPart
+	public class Information
 	{
 		public void GetSensorInfo(ref SENSORINFO info)
 		{
@@ -204,12 +188,12 @@ namespace uEyeDotNetUserLayer
 		}
 	}
 
-	public class Gain : CameraPart
+	public class Gain
 	{
 		public GainHardware Hardware { get; internal set; }
 	}
 
-	public class GainHardware : CameraPart
+	public class GainHardware
 	{
 		public GainScaled Scaled { get; internal set; }
 	}
@@ -232,7 +216,7 @@ namespace uEyeDotNetUserLayer
 		public void Set(int gamma) { eye.values["Gamma"] = gamma; }
 	}
 
-	public class Size : CameraPart
+	public class Size
 	{
 		public SizeAOI AOI { get; internal set; }
 	}
@@ -301,12 +285,11 @@ namespace uEyeDotNetUserLayer
 		}
 	}
 
-	public class EnableMessage : CameraPart
+	public class EnableMessage
 	{
-		/// <summary>Keeps the window for frame messages; the simulated camera takes no frames to report.</summary>
+		/// <summary>The simulated camera takes no frames to report.</summary>
 		public void Enable(int message, int windowHandle)
 		{
-			eye.messageWindow = windowHandle;
 		}
 	}
 }

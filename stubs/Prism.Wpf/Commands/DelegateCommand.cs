@@ -3,10 +3,11 @@
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
+using System.Windows.Input;
 
 namespace Prism.Commands
 {
-    public class DelegateCommand : DelegateCommandBase
+    public class DelegateCommand : ICommand
     {
         private readonly Action _executeMethod;
         private readonly Func<bool> _canExecuteMethod;
@@ -22,14 +23,21 @@ namespace Prism.Commands
             _canExecuteMethod = canExecuteMethod;
         }
 
-        public override bool CanExecute(object parameter)
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter)
         {
             return _canExecuteMethod();
         }
 
-        public override void Execute(object parameter)
+        public void Execute(object parameter)
         {
             _executeMethod();
+        }
+
+        public void RaiseCanExecuteChanged()
+        {
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>

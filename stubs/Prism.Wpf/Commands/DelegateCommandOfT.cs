@@ -1,10 +1,11 @@
 // Small working replacement for Prism: a command that hands its CommandParameter, cast to T, to
 // an action.
 using System;
+using System.Windows.Input;
 
 namespace Prism.Commands
 {
-    public class DelegateCommand<T> : DelegateCommandBase
+    public class DelegateCommand<T> : ICommand
     {
         private readonly Action<T> _executeMethod;
 
@@ -13,12 +14,15 @@ namespace Prism.Commands
             _executeMethod = executeMethod;
         }
 
-        public override bool CanExecute(object parameter)
+        /// <summary>Always executable, so it never changes.</summary>
+        public event EventHandler CanExecuteChanged { add { } remove { } }
+
+        public bool CanExecute(object parameter)
         {
             return true;
         }
 
-        public override void Execute(object parameter)
+        public void Execute(object parameter)
         {
             _executeMethod((T)parameter);
         }

@@ -3,18 +3,18 @@ namespace Prism.Ioc
 {
     public static class ContainerExtensions
     {
-        public static T Resolve<T>(this IContainerProvider provider)
+        public static T Resolve<T>(this IContainerExtension container)
         {
-            return (T)provider.Resolve(typeof(T));
+            return (T)container.Resolve(typeof(T));
         }
 
         /// <summary>
         /// Makes <typeparamref name="TView"/> a navigation target under <paramref name="name"/>
         /// (default: the type's name), which RequestNavigate resolves a new view from.
         /// </summary>
-        public static void RegisterForNavigation<TView>(this IContainerRegistry registry, string name = null)
+        public static void RegisterForNavigation<TView>(this IContainerExtension container, string name = null)
         {
-            registry.Register(typeof(object), typeof(TView), name ?? typeof(TView).Name);
+            container.Register(typeof(object), typeof(TView), name ?? typeof(TView).Name);
         }
     }
 }

@@ -6,18 +6,11 @@ namespace Prism.Ioc
 {
     public static class ContainerLocator
     {
-        private static Func<IContainerExtension> _factory;
-        private static IContainerExtension _container;
-
-        public static IContainerExtension Container
-        {
-            get { return _container ?? (_container = _factory?.Invoke()); }
-        }
+        public static IContainerExtension Container { get; private set; }
 
         public static void SetContainerExtension(Func<IContainerExtension> factory)
         {
-            _factory = factory;
-            _container = null;
+            Container = factory();
         }
     }
 }

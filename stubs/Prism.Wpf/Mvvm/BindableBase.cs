@@ -12,15 +12,14 @@ namespace Prism.Mvvm
         /// <summary>
         /// Stores the value and raises PropertyChanged, unless the value equals the stored one.
         /// </summary>
-        protected virtual bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
+        protected void SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
         {
             if (EqualityComparer<T>.Default.Equals(storage, value))
             {
-                return false;
+                return;
             }
             storage = value;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-            return true;
         }
     }
 }

@@ -13,11 +13,6 @@ namespace Prism.Mvvm
             DependencyProperty.RegisterAttached("AutoWireViewModel", typeof(bool), typeof(ViewModelLocator),
                 new PropertyMetadata(false, AutoWireViewModelChanged));
 
-        public static bool GetAutoWireViewModel(DependencyObject obj)
-        {
-            return (bool)obj.GetValue(AutoWireViewModelProperty);
-        }
-
         public static void SetAutoWireViewModel(DependencyObject obj, bool value)
         {
             obj.SetValue(AutoWireViewModelProperty, value);

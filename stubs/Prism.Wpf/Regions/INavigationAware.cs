@@ -10,7 +10,6 @@ namespace Prism.Regions
         /// <summary>True lets an existing view of the requested kind take the navigation.</summary>
         bool IsNavigationTarget(NavigationContext navigationContext);
 
-        /// <summary>Called on the active view before another view replaces it.</summary>
         void OnNavigatedFrom(NavigationContext navigationContext);
     }
 }

@@ -8,7 +8,7 @@ namespace Prism.Regions
         /// <summary>
         /// Shows in region <paramref name="regionName"/> the view registered for navigation as
         /// <paramref name="source"/>: an existing one that accepts it (INavigationAware), else a
-        /// new one from the container. Does nothing when the region or the name is unknown.
+        /// new one from the container.
         /// </summary>
         void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters = null);
     }

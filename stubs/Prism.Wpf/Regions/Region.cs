@@ -1,6 +1,5 @@
 // Small working replacement for Prism: a region hosted by a ContentControl; its content is the
 // active view.
-using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -43,59 +42,38 @@ namespace Prism.Regions
             }
         }
 
+        /// <summary>
+        /// Shows the view of the requested name already in the region that accepts the
+        /// navigation, else a new one registered for navigation under that name, and tells it.
+        /// </summary>
         internal void RequestNavigate(string source, NavigationParameters navigationParameters)
         {
             NavigationContext context = new NavigationContext(navigationParameters);
-            object target = _views.Find(view => IsCandidate(view, source, context));
+            object target = _views.Find(view => view.GetType().Name == source && IsNavigationTarget(view, context));
             if (target == null)
             {
-                IContainerExtension container = ContainerLocator.Container;
-                if (!container.IsRegistered(typeof(object), source))
-                {
-                    return;
-                }
-                target = container.Resolve(typeof(object), source);
-            }
-
-            if (_activeView != null && _activeView != target)
-            {
-                Notify(_activeView, aware => aware.OnNavigatedFrom(context));
-            }
-            if (!_views.Contains(target))
-            {
+                target = ContainerLocator.Container.Resolve(typeof(object), source);
                 _views.Add(target);
             }
             Activate(target);
-            Notify(target, aware => aware.OnNavigatedTo(context));
+
+            // The view and, if it is another object, its DataContext are told.
+            if (target is INavigationAware viewAware)
+            {
+                viewAware.OnNavigatedTo(context);
+            }
+            object dataContext = (target as FrameworkElement)?.DataContext;
+            if (dataContext != target && dataContext is INavigationAware dataContextAware)
+            {
+                dataContextAware.OnNavigatedTo(context);
+            }
         }
 
-        /// <summary>
-        /// A view of the requested name (its type's name) is taken unless it or its view model
-        /// is INavigationAware and declines.
-        /// </summary>
-        private static bool IsCandidate(object view, string source, NavigationContext context)
+        /// <summary>A view is taken unless it or its view model is INavigationAware and declines.</summary>
+        private static bool IsNavigationTarget(object view, NavigationContext context)
         {
-            Type type = view.GetType();
-            if (type.Name != source && type.FullName != source)
-            {
-                return false;
-            }
             INavigationAware aware = view as INavigationAware ?? (view as FrameworkElement)?.DataContext as INavigationAware;
             return aware == null || aware.IsNavigationTarget(context);
-        }
-
-        /// <summary>Tells the view and, if it is another object, its DataContext.</summary>
-        private static void Notify(object view, Action<INavigationAware> action)
-        {
-            if (view is INavigationAware viewAware)
-            {
-                action(viewAware);
-            }
-            object dataContext = (view as FrameworkElement)?.DataContext;
-            if (dataContext != view && dataContext is INavigationAware dataContextAware)
-            {
-                action(dataContextAware);
-            }
         }
     }
 }

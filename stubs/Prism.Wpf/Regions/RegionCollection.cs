@@ -17,12 +17,6 @@ namespace Prism.Regions
             }
         }
 
-        internal bool TryGetRegion(string regionName, out IRegion region)
-        {
-            RegionManager.CreatePendingRegions();
-            return _regions.TryGetValue(regionName, out region);
-        }
-
         internal void Add(string regionName, IRegion region)
         {
             _regions[regionName] = region;

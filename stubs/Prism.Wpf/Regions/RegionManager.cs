@@ -39,11 +39,6 @@ namespace Prism.Regions
             obj.SetValue(RegionNameProperty, value);
         }
 
-        public static IRegionManager GetRegionManager(DependencyObject obj)
-        {
-            return (IRegionManager)obj.GetValue(RegionManagerProperty);
-        }
-
         public static void SetRegionManager(DependencyObject obj, IRegionManager value)
         {
             obj.SetValue(RegionManagerProperty, value);
@@ -51,11 +46,7 @@ namespace Prism.Regions
 
         public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters = null)
         {
-            IRegion region;
-            if (_regions.TryGetRegion(regionName, out region))
-            {
-                ((Region)region).RequestNavigate(source, navigationParameters);
-            }
+            ((Region)_regions[regionName]).RequestNavigate(source, navigationParameters);
         }
 
         private static void RegionNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -9,25 +9,14 @@ namespace Prism.Unity
 {
     public class UnityContainerExtension : IContainerExtension
     {
-        private readonly IUnityContainer _container;
+        private readonly IUnityContainer _container = new UnityContainer();
 
         public UnityContainerExtension()
-            : this(new UnityContainer())
         {
-        }
-
-        public UnityContainerExtension(IUnityContainer container)
-        {
-            _container = container;
             _container.RegisterInstance(typeof(IContainerExtension), this);
         }
 
-        public object Resolve(Type type)
-        {
-            return _container.Resolve(type);
-        }
-
-        public object Resolve(Type type, string name)
+        public object Resolve(Type type, string name = null)
         {
             return _container.Resolve(type, name);
         }
@@ -40,11 +29,6 @@ namespace Prism.Unity
         public void RegisterInstance(Type type, object instance)
         {
             _container.RegisterInstance(type, instance);
-        }
-
-        public bool IsRegistered(Type type, string name)
-        {
-            return _container.IsRegistered(type, name);
         }
     }
 }

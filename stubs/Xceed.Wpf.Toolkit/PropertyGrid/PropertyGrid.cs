@@ -1,4 +1,5 @@
 // Plain stand-in for Xceed WPF Toolkit's PropertyGrid: a WPF Control holding the object it is given; it lists no properties.
+using System;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -9,7 +10,7 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         public static readonly DependencyProperty SelectedObjectProperty =
             DependencyProperty.Register("SelectedObject", typeof(object), typeof(PropertyGrid));
 
-        public event PropertyValueChangedEventHandler PropertyValueChanged;
+        public event EventHandler<PropertyValueChangedEventArgs> PropertyValueChanged;
 
         public object SelectedObject
         {

@@ -1,10 +1,8 @@
-// Plain stand-in for Xceed WPF Toolkit's PropertyValueChangedEventArgs and its handler.
+// Plain stand-in for Xceed WPF Toolkit's PropertyValueChangedEventArgs.
 using System.Windows;
 
 namespace Xceed.Wpf.Toolkit.PropertyGrid
 {
-    public delegate void PropertyValueChangedEventHandler(object sender, PropertyValueChangedEventArgs e);
-
     public class PropertyValueChangedEventArgs : RoutedEventArgs
     {
     }

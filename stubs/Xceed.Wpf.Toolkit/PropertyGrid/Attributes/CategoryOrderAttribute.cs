@@ -8,12 +8,6 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
     {
         public CategoryOrderAttribute(string name, int order)
         {
-            Name = name;
-            Order = order;
         }
-
-        public string Name { get; }
-
-        public int Order { get; }
     }
 }

@@ -1,16 +1,9 @@
-// Plain stand-in for Xceed WPF Toolkit's ItemCollection and Item: choices with their display names.
+// Plain stand-in for Xceed WPF Toolkit's ItemCollection: choices with their display names.
 using System.Collections.Generic;
 
 namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
 {
-    public class Item
-    {
-        public string DisplayName { get; set; }
-
-        public object Value { get; set; }
-    }
-
-    public class ItemCollection : List<Item>
+    public class ItemCollection : List<KeyValuePair<object, string>>
     {
         public void Add(object value)
         {
@@ -19,7 +12,7 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
 
         public void Add(object value, string displayName)
         {
-            Add(new Item { DisplayName = displayName, Value = value });
+            base.Add(new KeyValuePair<object, string>(value, displayName));
         }
     }
 }

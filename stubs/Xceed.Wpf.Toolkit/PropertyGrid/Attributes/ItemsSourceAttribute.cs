@@ -8,9 +8,6 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
     {
         public ItemsSourceAttribute(Type type)
         {
-            Type = type;
         }
-
-        public Type Type { get; }
     }
 }

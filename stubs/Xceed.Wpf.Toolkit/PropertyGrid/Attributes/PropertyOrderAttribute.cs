@@ -8,9 +8,6 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
     {
         public PropertyOrderAttribute(int order)
         {
-            Order = order;
         }
-
-        public int Order { get; }
     }
 }
