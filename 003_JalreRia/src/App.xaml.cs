@@ -18,8 +18,6 @@ namespace JalreRia
     /// </summary>
     public partial class App : Application
     {
-        private static Logger _logger = LogManager.GetCurrentClassLogger();
-
         /// <summary>
         /// Settings and logging come first. The shell gets the region manager before PMainView is
         /// navigated into its region; PMainView's constructor runs BriroNix.Command's licence
@@ -30,7 +28,6 @@ namespace JalreRia
             base.OnStartup(e);
             UserConfig userConfig = Settings.Default.UserConfig;
             ConfigureLogging(userConfig);
-            _logger.Info(AppVersions.Instance.TCAMVersionLong + " startet");
 
             UnityContainerExtension container = new UnityContainerExtension();
             ContainerLocator.SetContainerExtension(() => container);
