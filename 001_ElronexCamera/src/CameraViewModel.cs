@@ -790,13 +790,13 @@ namespace Elronex.Camera
 			DoPropertyChanged("AoiHeightMaximum");
 			DoPropertyChanged("AoiWidthInc");
 			DoPropertyChanged("AoiHeightInc");
-			int xstep = 0;
-			int ystep = 0;
-			Eye.Size.AOI.GetPosRange(ref aoiLeftMinimum, ref aoiTopMinimum, ref aoiLeftMaximum, ref aoiTopMaximum, ref xstep, ref ystep);
+			Eye.Size.AOI.GetPosRange(ref aoiLeftMinimum, ref aoiTopMinimum, ref aoiLeftMaximum, ref aoiTopMaximum, ref aoiLeftInc, ref aoiTopInc);
 			DoPropertyChanged("AoiLeftMinimum");
 			DoPropertyChanged("AoiTopMinimum");
 			DoPropertyChanged("AoiLeftMaximum");
 			DoPropertyChanged("AoiTopMaximum");
+			DoPropertyChanged("AoiLeftInc");
+			DoPropertyChanged("AoiTopInc");
 			// pnX and pnY are reused here as scratch, since their earlier values are no longer
 			// needed.
 			Eye.Size.AOI.GetOriginal(ref aoiLeft, ref aoiTop, ref pnX, ref pnY);

@@ -58,6 +58,8 @@ namespace CynoVel.Tests
 				Assert.Equal(new[] { 40, 25, 160, 640, 480, 100 }, new[] { camera.MasterGain, camera.Blue, camera.Gamma, camera.AoiWidth, camera.AoiHeight, camera.AoiLeft });
 				Assert.True(camera.FlipVertical);
 				Assert.False(camera.FlipHorizontal);
+				// The position sliders snap to the camera's steps from the start on.
+				Assert.Equal(new[] { 4, 2 }, new[] { camera.AoiLeftInc, camera.AoiTopInc });
 			}
 		}
 

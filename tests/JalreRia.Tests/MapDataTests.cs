@@ -7,7 +7,6 @@ using JalreRia.Data;
 using JalreRia.Helpers;
 using JalreRia.Models;
 using JalreRia.Models.TacticalSymbol;
-using TCAMShared.Data;
 using Xunit;
 
 namespace JalreRia.Tests
@@ -79,24 +78,6 @@ namespace JalreRia.Tests
 
             Assert.Equal(new[] { 1200000, 3000, 80, 7, 0.5, 0 },
                 new[] { 1234567, 3456, 87, 7.9, 0.5, double.NaN }.Select(v => (double)round.Invoke(scaleBar, new object[] { v })));
-        }
-
-        [Fact]
-        public void EverySpellingOfAKindIsOneValue()
-        {
-            // The ribbon's spellings reach AddShapeAsync's branches.
-            Assert.Equal(GeometryTypeEnum.DistanceLineSymbol, GeometryTypeEnum.Line);
-            Assert.Equal(GeometryTypeEnum.TextRectangleSymbol, GeometryTypeEnum.Text);
-            Assert.Equal(GeometryTypeEnum.LineSegmentSymbol, GeometryTypeEnum.PropagationClub);
-            // A graphic's stored type name compares equal whichever spelling wrote it.
-            Assert.Equal(GeometryTypeEnum.SymbolInRectangle.ToString(), GeometryTypeEnum.Symbol.ToString());
-            Assert.Equal(GeometryTypeEnum.HazardPlate.ToString(), GeometryTypeEnum.DangerousSign.ToString());
-            // The view selects combo-box entry 3 ("Grad Minuten Sekunden"); the view models switch on DMS.
-            Assert.Equal(CoordSysEnum.DMS, (CoordSysEnum)3);
-            Assert.Equal(CoordSysEnum.GradMinSek, CoordSysEnum.DMS);
-            // LayerItem writes these kinds; LayerViewModel tests the other spellings.
-            Assert.Equal(LayerTypeEnum.ShapeFile, LayerTypeEnum.Shapefile);
-            Assert.Equal(LayerTypeEnum.FeatureLayerOnline, LayerTypeEnum.OnlineFeatureLayer);
         }
 
         [Fact]

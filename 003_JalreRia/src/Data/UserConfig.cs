@@ -197,7 +197,7 @@ namespace JalreRia.Data
         [Category("Lageverlauf")]
         [DisplayName("Exportpfad für den Lagekartenviewer")]
         [PropertyOrder(3)]
-        [Editor(typeof(PropertyGridFolderPicker), typeof(PropertyGridFolderPicker))]
+        [Editor(typeof(PropertyGridFilePicker), typeof(PropertyGridFilePicker))]
         public string ExportToViewerPath { get; set; }
 
         [Category("Lageverlauf")]

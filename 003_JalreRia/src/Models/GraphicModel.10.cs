@@ -70,6 +70,8 @@ public partial class GraphicModel : INotifyPropertyChanged
                     _editGraphic.Geometry = resultGeometry;
                     _editGraphic.IsSelected = false;
                     if (geometryType == GeometryTypeEnum.Line.ToString() ||
+                        geometryType == GeometryTypeEnum.Polyline.ToString() ||
+                        geometryType == GeometryTypeEnum.Freehand.ToString() ||
                         geometryType == GeometryTypeEnum.PropagationRay.ToString() ||
                         geometryType == GeometryTypeEnum.PropagationLine.ToString())
                     {

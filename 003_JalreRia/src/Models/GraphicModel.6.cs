@@ -208,7 +208,7 @@ namespace JalreRia.Models
             if (graphic != null && graphic.IsSelected && graphic.Geometry != null)
             {
                 string geometryType = graphic.Attributes["GeometryType"].ToString();
-                if (geometryType == GeometryTypeEnum.Polyline.ToString() || geometryType == GeometryTypeEnum.Freehand.ToString() || geometryType == GeometryTypeEnum.SensorLine.ToString())
+                if (geometryType == GeometryTypeEnum.Line.ToString() || geometryType == GeometryTypeEnum.Polyline.ToString() || geometryType == GeometryTypeEnum.Freehand.ToString() || geometryType == GeometryTypeEnum.SensorLine.ToString())
                 {
                     SimpleLineSymbol sls = _editGraphic.Symbol as SimpleLineSymbol;
                     _mainViewModel.DrawRibbonColorSelect(sls.Color);

@@ -1118,7 +1118,7 @@ namespace JalreRia.ViewModels
             {
                 _isNewMessage = true;
                 MessageText = "";
-                IsMessageColorRedButtonChecked = true;
+                MessageColorRedCheckedExecute();
                 CreateMessageGridVisibility = Visibility.Visible;
                 PanZoomButtonIsChecked = true;
             }
@@ -2421,9 +2421,16 @@ namespace JalreRia.ViewModels
             // Switches to Select mode before asking for the rectangle. The view then zooms to
             // whatever geometry the request returns.
             GraphicModelVM.GeoWorkingMode = GraphicModel.GeometryWorkingMode.Select;
-            Esri.ArcGISRuntime.Geometry.Geometry geometry = await _pThematicMapViewModel.EditorRequestShapeAsyncAsRectangleGeometry();
-            // Zoom the view to the updated extent
-            await _pThematicMapViewModel.SetMapViewAsync(geometry);
+            try
+            {
+                Esri.ArcGISRuntime.Geometry.Geometry geometry = await _pThematicMapViewModel.EditorRequestShapeAsyncAsRectangleGeometry();
+                // Zoom the view to the updated extent
+                await _pThematicMapViewModel.SetMapViewAsync(geometry);
+            }
+            catch (TaskCanceledException)
+            {
+                // Ok
+            }
         }
 
         /// <summary>
@@ -3187,24 +3194,23 @@ namespace JalreRia.ViewModels
                 SelectedMessageDate = DateTime.Parse(msgEdit.MessageDate);
                 SelectedMessageTime = msgEdit.MessageTime;
                 string bgColStr = msgEdit.MessageBackground;
-                // Only the button state is set here. _selectedMessageBackgroundColor changes only
-                // through the colour commands. A colour string other than the four names leaves
-                // every button as it is.
+                // The colour commands set the button and _selectedMessageBackgroundColor. A colour
+                // string other than the four names leaves both as they are.
                 if (bgColStr == "Red")
                 {
-                    IsMessageColorRedButtonChecked = true;
+                    MessageColorRedCheckedExecute();
                 }
                 else if (bgColStr == "Blue")
                 {
-                    IsMessageColorBlueButtonChecked = true;
+                    MessageColorBlueCheckedExecute();
                 }
                 else if (bgColStr == "Green")
                 {
-                    IsMessageColorGreenButtonChecked = true;
+                    MessageColorGreenCheckedExecute();
                 }
                 else if (bgColStr == "Yellow")
                 {
-                    IsMessageColorYellowButtonChecked = true;
+                    MessageColorYellowCheckedExecute();
                 }
 
                 CreateMessageGridVisibility = Visibility.Visible;

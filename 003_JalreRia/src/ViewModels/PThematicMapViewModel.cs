@@ -918,7 +918,7 @@ namespace JalreRia.ViewModels
 
     public Viewpoint GetCurrentViewpoint()
     {
-      return PThematicMapContent.GetCurrentViewpoint(ViewpointType.CenterAndScale);
+      return PThematicMapContent.GetCurrentViewpoint(ViewpointType.BoundingGeometry);
     }
 
 

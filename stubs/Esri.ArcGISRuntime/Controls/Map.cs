@@ -14,7 +14,7 @@ namespace Esri.ArcGISRuntime.Controls
 {
     public enum ViewpointType
     {
-        CenterAndScale
+        BoundingGeometry
     }
 
     public class Viewpoint
