@@ -225,8 +225,9 @@ namespace Elronex.Camera
 				if (value != videoSize)
 				{
 					videoSize = value;
-					// Each AOI setter below already calls SetAoi with the partly updated
-					// rectangle. The final SetAoi applies the complete one.
+					// The AOI setters below skip SetAoi while ignoreEvent is set. The final SetAoi
+					// applies the complete rectangle.
+					ignoreEvent = true;
 					switch (videoSize)
 					{
 					case 0:
@@ -249,6 +250,7 @@ namespace Elronex.Camera
 						AoiLeft = 0;
 						break;
 					}
+					ignoreEvent = false;
 					SetAoi();
 				}
 			}
@@ -920,6 +922,7 @@ namespace Elronex.Camera
 			// Rereads every value after the reset so the bound controls show the defaults.
 			Eye.Parameter.ResetToDefault();
 			InitializeValues();
+			SetAoi();
 		}
 
 		private void CmdAdvancedExecute()

@@ -170,6 +170,8 @@ namespace CynoVel.Tests
 				camera.Gamma = 300;
 				camera.AoiWidth = 320;
 				camera.FlipHorizontal = true;
+				int buffer = 0;
+				camera.Eye.Memory.GetActive(ref buffer);
 				// FlipVertical is the last value Reset rereads; the command runs on a pool thread.
 				ManualResetEvent reread = new ManualResetEvent(false);
 				camera.PropertyChanged += (sender, e) => { if (e.PropertyName == "FlipVertical") reread.Set(); };
@@ -178,6 +180,8 @@ namespace CynoVel.Tests
 				Assert.Equal(new[] { 0, 100, 1280, 1024 }, new[] { camera.Red, camera.Gamma, camera.AoiWidth, camera.AoiHeight });
 				Assert.False(camera.FlipHorizontal);
 				Assert.Equal(0, Rop(camera));
+				// The image buffer is allocated anew for the default area.
+				Assert.True(SpinWait.SpinUntil(() => { int active = 0; camera.Eye.Memory.GetActive(ref active); return active != buffer; }, 5000));
 			}
 		}
 	}
