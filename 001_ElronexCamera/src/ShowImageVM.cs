@@ -38,6 +38,8 @@ namespace Elronex.Camera
 			stopTimer.Start();
 
 			//Display image
+			try
+			{
 			using (Stream imageStreamSource = File.OpenRead(imageFile))
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
@@ -62,6 +64,12 @@ namespace Elronex.Camera
 				windowHeight = (int)bitmap.Height;
 				windowWidth = (int)bitmap.Width;
 				memoryStream.Close();
+			}
+			}
+			catch
+			{
+				stopTimer.Stop();
+				throw;
 			}
 
 		}
