@@ -125,6 +125,8 @@ namespace JalreRia.Communication
                 StateObject stateObject = (StateObject)asyncResult.AsyncState;
                 Socket handler = stateObject.WorkSocket;
 
+                try
+                {
                 int bytesRead = handler.EndReceive(asyncResult);
 
                 if (bytesRead > 0)
@@ -250,6 +252,12 @@ namespace JalreRia.Communication
 
                         handler.BeginReceive(stateObject.ByteBuffer, 0, StateObject.BufferSize, SocketFlags.None, new AsyncCallback(ReadCallback), stateObject);
                     }
+                }
+                }
+                catch (Exception e)
+                {
+                    _logger.Error(e, "JalreRia.Communication.TecBOSTCPConnector ReadCallback failed");
+                    Console.WriteLine(e.ToString());
                 }
             }
 
