@@ -124,7 +124,7 @@ namespace JalreRia.Data
 
             uri = uri.ToLower();
 
-            if (uri.StartsWith("http://"))
+            if (uri.StartsWith("http://") || uri.StartsWith("https://"))
                 return true;
 
             if (uri.EndsWith(".shp"))
