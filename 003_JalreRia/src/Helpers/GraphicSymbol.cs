@@ -687,7 +687,6 @@ namespace JalreRia.Helpers
                         ft.SetFontSize(useFontSize);
                         if (ft.Width * TEXT_WIDTH_OFFSET_FACTOR < rectWidth)
                         {
-                            useFontSize += stepSize;
                             break;
                         }
                         else
@@ -764,7 +763,6 @@ namespace JalreRia.Helpers
                         ft.SetFontSize(useFontSize);
                         if (ft.Height * TEXT_HEIGHT_OFFSET_FACTOR < rectHeight)
                         {
-                            useFontSize += stepSize;
                             break;
                         }
                         else
