@@ -63,6 +63,7 @@ namespace JalreRia.Tests
         [Theory]
         [InlineData("00 Sonstiges", "00 Abschnitt 12.png", "/", "00 Einsatzabschnittssymbole (gelb)/Einsatzabschnitt 12.png")]
         [InlineData("00 Sonstiges", "03 Abschnitt 5.png", "\\", "04 besondere Einsatzabschnittssymbole (rot)\\besonderer Einsatzabschnitt 05.png")]
+        [InlineData("00 Sonstiges", "Abschnitt.png", "/", "00 Sonstiges/Abschnitt.png")]
         [InlineData("02 Feuerwehr", "LF 5.png", "/", "07 Feuerwehr/LF 5.png")]
         [InlineData("29 Eigene", "Zelt.png", "/", "29 Eigene/Zelt.png")]
         public void OldSymbolFileNamesMapToTheCurrentCatalogue(string group, string file, string separator, string current)

@@ -147,6 +147,8 @@ namespace JalreRia.Helpers
                 _logger.Debug("MappingIconFileName" + " " + "savedFilePath=" + savedIconFileName);
 
                 string path = AppLocations.Instance.GetPathToTacticalSymbols();
+                if (ret.Length <= path.Length + 1 || !ret.StartsWith(path, StringComparison.OrdinalIgnoreCase))
+                    return ret;
                 // Removes the tactical-symbol root plus one separator character, so the saved path
                 // must start with that root and be longer than it. Example: root "C:\Sym" (6
                 // chars) and saved "C:\Sym\02 Feuerwehr\a.png" leave "02 Feuerwehr\a.png".
@@ -202,6 +204,8 @@ namespace JalreRia.Helpers
                 case "00 Sonstiges":
                     {
                         int index1 = fileName.IndexOf(" ");
+                        if (index1 < 0)
+                            break;
                         int index2 = fileName.LastIndexOf(".");
 
                         // The text before the first space picks the new group. Any prefix other
