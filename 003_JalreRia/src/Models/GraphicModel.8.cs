@@ -277,10 +277,12 @@ namespace JalreRia.Models
         {
             CancelEditor();
             // Clearing IsSelected first means DeselectEditingGraphic treats _editGraphic as
-            // unselected. It then neither resets its visibility nor drops the reference.
+            // unselected, so its visibility is reset and the reference dropped here.
             if (_editGraphic != null)
             {
                 _editGraphic.IsSelected = false;
+                _editGraphic.IsVisible = true;
+                _editGraphic = null;
             }
             DeselectGraphic();
         }
