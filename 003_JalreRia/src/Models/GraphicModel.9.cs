@@ -74,7 +74,7 @@ namespace JalreRia.Models
 
         /// <summary>
         /// Works like RemoveDamageAccount but for a given graphic, which must not be null. The text
-        /// is removed from the element overlay, and deselection always runs, even when nothing was
+        /// is removed from the overlay it was drawn on, and deselection always runs, even when nothing was
         /// linked.
         /// </summary>
         public void RemoveDamageAccountGraphic(Graphic graphic)
@@ -88,7 +88,8 @@ namespace JalreRia.Models
                     string damageAccountName = GraphicsUtil.GetGraphicAttributeNullSafe(damageAccountTextGraphic, "DamageAccountName");
                     if ((damageAccountTextGraphic.Symbol as TextSymbol).Text == damageAccountName)
                     {
-                        GraphicsOverlay elementGraphicsOverlay = _pThematicMapViewModel.GetElementGraphicsOverlay();
+                        string graphicsOverlayId = GraphicsUtil.GetGraphicAttributeNullSafe(damageAccountTextGraphic, "GraphicsOverlayId");
+                        GraphicsOverlay elementGraphicsOverlay = _pThematicMapViewModel.GetGraphicsOverlay(graphicsOverlayId);
                         if (elementGraphicsOverlay != null)
                         {
                             elementGraphicsOverlay.Graphics.Remove(damageAccountTextGraphic);
