@@ -81,8 +81,8 @@ namespace JalreRia.Models
             double diffX2 = pointRotateList.ElementAt(3).X - pointRotateList.ElementAt(0).X;
             double diffY2 = pointRotateList.ElementAt(3).Y - pointRotateList.ElementAt(0).Y;
             double height = Math.Round(Math.Sqrt(Math.Pow(diffX2, 2) + Math.Pow(diffY2, 2)));
-            // The tuple holds the center, the handle, vertex 0 twice, then the width and height.
-            return Tuple.Create(centerMp, rotateMp, newPosition, newPosition, width, height);
+            // The tuple holds the center, the handle, vertex 0, vertex 3, then the width and height.
+            return Tuple.Create(centerMp, rotateMp, newPosition, diagonalMp, width, height);
         }
 
         /// <summary>
