@@ -432,7 +432,7 @@ namespace JalreRia.ViewModels
                 result = new BitmapImage();
                 result.BeginInit();
                 // Not frozen, so this image belongs to the thread that created it.
-                result.CacheOption = BitmapCacheOption.None;
+                result.CacheOption = BitmapCacheOption.OnLoad;
                 result.UriSource = new Uri(fileName);
                 result.EndInit();
             }
