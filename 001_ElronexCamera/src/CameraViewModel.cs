@@ -431,17 +431,17 @@ namespace Elronex.Camera
 				{
 					return;
 				}
-				int X = 0;
-				int Y = 0;
-				int SizeX = 0;
-				int SizeY = 0;
-				int StepX = 0;
-				int StepY = 0;
-				Eye.Size.AOI.GetSizeRange(ref X, ref Y, ref SizeX, ref SizeY, ref StepX, ref StepY);
+				int minWidth = 0;
+				int minHeight = 0;
+				int maxWidth = 0;
+				int maxHeight = 0;
+				int widthStep = 0;
+				int heightStep = 0;
+				Eye.Size.AOI.GetSizeRange(ref minWidth, ref minHeight, ref maxWidth, ref maxHeight, ref widthStep, ref heightStep);
 				aoiHeight = value;
 				// Rounds down to a multiple of the vertical size step. For example, with a step of
 				// 4, 483 becomes 480. aoiHeight and value are decremented together.
-				while (value % StepY != 0)
+				while (value % heightStep != 0)
 				{
 					value = --aoiHeight;
 				}
@@ -462,17 +462,17 @@ namespace Elronex.Camera
 				{
 					return;
 				}
-				int X = 0;
-				int Y = 0;
-				int SizeX = 0;
-				int SizeY = 0;
-				int StepX = 0;
-				int StepY = 0;
-				Eye.Size.AOI.GetSizeRange(ref X, ref Y, ref SizeX, ref SizeY, ref StepX, ref StepY);
+				int minWidth = 0;
+				int minHeight = 0;
+				int maxWidth = 0;
+				int maxHeight = 0;
+				int widthStep = 0;
+				int heightStep = 0;
+				Eye.Size.AOI.GetSizeRange(ref minWidth, ref minHeight, ref maxWidth, ref maxHeight, ref widthStep, ref heightStep);
 				aoiWidth = value;
 				// Rounds down to a multiple of the horizontal size step. For example, with a step
 				// of 8, 645 becomes 640.
-				while (value % StepX != 0)
+				while (value % widthStep != 0)
 				{
 					value = --aoiWidth;
 				}
@@ -621,16 +621,16 @@ namespace Elronex.Camera
 				{
 					return;
 				}
-				int x = 0;
-				int y = 0;
-				int num = 0;
-				int num2 = 0;
-				int xstep = 0;
-				int ystep = 0;
-				Eye.Size.AOI.GetPosRange(ref x, ref y, ref num, ref num2, ref xstep, ref ystep);
+				int minLeft = 0;
+				int minTop = 0;
+				int maxLeft = 0;
+				int maxTop = 0;
+				int leftStep = 0;
+				int topStep = 0;
+				Eye.Size.AOI.GetPosRange(ref minLeft, ref minTop, ref maxLeft, ref maxTop, ref leftStep, ref topStep);
 				aoiLeft = value;
 				// Position uses the position step from GetPosRange, not the size step.
-				while (value % xstep != 0)
+				while (value % leftStep != 0)
 				{
 					value = --aoiLeft;
 				}
@@ -651,15 +651,15 @@ namespace Elronex.Camera
 				{
 					return;
 				}
-				int x = 0;
-				int y = 0;
-				int num = 0;
-				int num2 = 0;
-				int xstep = 0;
-				int ystep = 0;
-				Eye.Size.AOI.GetPosRange(ref x, ref y, ref num, ref num2, ref xstep, ref ystep);
+				int minLeft = 0;
+				int minTop = 0;
+				int maxLeft = 0;
+				int maxTop = 0;
+				int leftStep = 0;
+				int topStep = 0;
+				Eye.Size.AOI.GetPosRange(ref minLeft, ref minTop, ref maxLeft, ref maxTop, ref leftStep, ref topStep);
 				aoiTop = value;
-				while (value % ystep != 0)
+				while (value % topStep != 0)
 				{
 					value = --aoiTop;
 				}
@@ -844,32 +844,32 @@ namespace Elronex.Camera
 			Eye.Size.AOI.Get(ref X, ref Y, ref SizeX, ref SizeY);
 			AoiHeight = SizeY;
 			AoiWidth = SizeX;
-			int x = 0;
-			int y = 0;
-			int num = 0;
-			int num2 = 0;
-			int xstep = 0;
-			int ystep = 0;
-			Eye.Size.AOI.GetSizeRange(ref x, ref y, ref num, ref num2, ref xstep, ref ystep);
-			AoiHeightMinimum = y;
-			AoiHeightMaximum = num2;
-			AoiWidthMinimum = x;
-			AoiWidthMaximum = num;
-			AoiHeightInc = ystep;
-			AoiWidthInc = xstep;
-			int num3 = 0;
-			int num4 = 0;
-			int num5 = 0;
-			int num6 = 0;
-			int xstep2 = 0;
-			int ystep2 = 0;
-			Eye.Size.AOI.GetPosRange(ref num3, ref num4, ref num5, ref num6, ref xstep2, ref ystep2);
-			AoiLeftMinimum = num3;
-			AoiLeftMaximum = num5;
-			AoiTopMinimum = num4;
-			AoiTopMaximum = num6;
-			AoiTopInc = ystep2;
-			AoiLeftInc = xstep2;
+			int minWidth = 0;
+			int minHeight = 0;
+			int maxWidth = 0;
+			int maxHeight = 0;
+			int widthStep = 0;
+			int heightStep = 0;
+			Eye.Size.AOI.GetSizeRange(ref minWidth, ref minHeight, ref maxWidth, ref maxHeight, ref widthStep, ref heightStep);
+			AoiHeightMinimum = minHeight;
+			AoiHeightMaximum = maxHeight;
+			AoiWidthMinimum = minWidth;
+			AoiWidthMaximum = maxWidth;
+			AoiHeightInc = heightStep;
+			AoiWidthInc = widthStep;
+			int minLeft = 0;
+			int minTop = 0;
+			int maxLeft = 0;
+			int maxTop = 0;
+			int leftStep = 0;
+			int topStep = 0;
+			Eye.Size.AOI.GetPosRange(ref minLeft, ref minTop, ref maxLeft, ref maxTop, ref leftStep, ref topStep);
+			AoiLeftMinimum = minLeft;
+			AoiLeftMaximum = maxLeft;
+			AoiTopMinimum = minTop;
+			AoiTopMaximum = maxTop;
+			AoiTopInc = topStep;
+			AoiLeftInc = leftStep;
 			Eye.Size.AOI.GetOriginal(ref X, ref Y, ref SizeX, ref SizeY);
 			AoiLeft = X;
 			AoiTop = Y;
