@@ -35,20 +35,20 @@ namespace Elronex.Camera
 			if (cameraViewModel != null && cameraViewModel.Eye != null)
 			{
 				IntPtr handle = new WindowInteropHelper(this).Handle;
-				int num = handle.ToInt32();
-				if (num != 0)
+				int windowHandle = handle.ToInt32();
+				if (windowHandle != 0)
 				{
-					cameraViewModel.Eye.EnableMessage.Enable(0, num);
+					cameraViewModel.Eye.EnableMessage.Enable(0, windowHandle);
 				}
 			}
 		}
 
-		private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wparam, IntPtr laram, ref bool handled)
+		private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam, ref bool handled)
 		{
 			if (msg == 0x500)
 			{
-				int num = wparam.ToInt32();
-				if (num == 0)
+				int eventId = wparam.ToInt32();
+				if (eventId == 0)
 				{
 					Video.DisplayImage();
 				}
