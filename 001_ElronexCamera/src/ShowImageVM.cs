@@ -107,7 +107,7 @@ namespace Elronex.Camera
 				DoPropertyChanged("WindowHeight");
 			}
 		}
-		public int WinWidth
+		public int WindowWidth
 		{
 			get { return windowWidth; }
 			set
