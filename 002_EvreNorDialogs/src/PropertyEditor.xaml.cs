@@ -18,7 +18,6 @@ namespace EvreNor.Dialogs
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             WindowsFormsHost winHost = new WindowsFormsHost(); 
-            MaskedTextBox mtbHandle = new MaskedTextBox("00/00/0000");
             PropertyGrid propGrd = new PropertyGrid();
 
             // Shows the commands pane when the selected object offers designer verbs.
