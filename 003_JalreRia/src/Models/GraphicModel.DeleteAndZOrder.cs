@@ -68,11 +68,11 @@ namespace JalreRia.Models
                     }
                     else
                     {
-                        string gapViewerId = GraphicsUtil.GetGraphicAttributeNullSafe(graphic, "GraphicsOverlayId");
-                        if (!string.IsNullOrWhiteSpace(gapViewerId))
+                        string graphicsOverlayId = GraphicsUtil.GetGraphicAttributeNullSafe(graphic, "GraphicsOverlayId");
+                        if (!string.IsNullOrWhiteSpace(graphicsOverlayId))
                         {
                             // aus Overlay entfernen
-                            var curOverlay = _pThematicMapViewModel.GetGraphicsOverlay(gapViewerId);
+                            var curOverlay = _pThematicMapViewModel.GetGraphicsOverlay(graphicsOverlayId);
                             // aus Overlay entfernen
                             if (curOverlay != null)
                                 curOverlay.Graphics.Remove(graphic);

@@ -345,11 +345,11 @@ namespace JalreRia.Models
             }
             OutlineGraphic outlineGraphic = new OutlineGraphic(this);
             outlineGraphic.IsTransparent = false;
-            // topRight holds (minX, maxY) and bottomLeft holds (maxX, minY); min (10, 20) and max
+            // leftTop holds (minX, maxY) and rightBottom holds (maxX, minY); min (10, 20) and max
             // (30, 50) give (10, 50) and (30, 20).
-            MapPoint topRight = new MapPoint(minPoint.X, maxPoint.Y, _pThematicMapViewModel.GetSpatialReference());
-            MapPoint bottomLeft = new MapPoint(maxPoint.X, minPoint.Y, _pThematicMapViewModel.GetSpatialReference());
-            outlineGraphic.Geometry = outlineGraphic.CreateGeometry(topRight, bottomLeft); // color = blue 100%
+            MapPoint leftTop = new MapPoint(minPoint.X, maxPoint.Y, _pThematicMapViewModel.GetSpatialReference());
+            MapPoint rightBottom = new MapPoint(maxPoint.X, minPoint.Y, _pThematicMapViewModel.GetSpatialReference());
+            outlineGraphic.Geometry = outlineGraphic.CreateGeometry(leftTop, rightBottom); // color = blue 100%
             var ecg = _pThematicMapViewModel.GetElementGraphicsOverlay();
             outlineGraphic.Attributes.Add("GraphicsOverlayId", ecg.ID);
             if (groupKey != null)
