@@ -167,7 +167,7 @@ namespace JalreRia.Models
                                 MapPoint center = iconGraphic.Geometry as MapPoint;
                                 // The icon symbol must be a PictureMarkerSymbol; any other symbol
                                 // throws InvalidCastException here.
-                                PictureMarkerSymbol pictureMarkerSymbol = (PictureMarkerSymbol)(object)iconGraphic.Symbol;
+                                PictureMarkerSymbol pictureMarkerSymbol = (PictureMarkerSymbol)iconGraphic.Symbol;
 
                                 AddXmlTextNode(xmlDocument, symbolInRectangleSymbolNode, "Center_X", center.X.ToString());
                                 AddXmlTextNode(xmlDocument, symbolInRectangleSymbolNode, "Center_Y", center.Y.ToString());
