@@ -242,7 +242,7 @@ namespace JalreRia.Models
             TextInRectangle lastAddedText = LastAddedText;
             // Sizes of 0.031 or below, or a last frame with no geometry, fall back to the default
             // of 10.
-            if (lastAddedText != null && lastAddedText.FontSize > 0.031 && lastAddedText.RectGraphic.Geometry != null)
+            if (lastAddedText != null && lastAddedText.FontSize > GraphicSymbol.MIN_FONT_SIZE && lastAddedText.RectGraphic.Geometry != null)
             {
                 Size screenWidthAndHeight = _pThematicMapViewModel.GetScreenWidthAndHeight(lastAddedText.RectGraphic.Geometry, _pThematicMapViewModel.PThematicMapContent);
                 // Only an exact 0.00001 is rejected; the screen size is just a gate, and the
@@ -355,8 +355,8 @@ namespace JalreRia.Models
 
             // The frame is 20% wider and 0.5% taller than the measured text, e.g. 100 x 20 becomes
             // 120 x 20.1.
-            textInRectangle.RectWidthScreen = size.Width * 1.2;
-            textInRectangle.RectHeightScreen = size.Height * 1.005;
+            textInRectangle.RectWidthScreen = size.Width * GraphicSymbol.CREATE_TEXT_WIDTH_OFFSET_FACTOR;
+            textInRectangle.RectHeightScreen = size.Height * GraphicSymbol.CREATE_TEXT_HEIGHT_OFFSET_FACTOR;
 
             //用左上角坐标组成矩形
             outlineRect.Geometry = outlineRect.AddBoundingBox4TextToLeftTopPoint(mapPoint,

@@ -229,7 +229,7 @@ namespace JalreRia.Models
             // A non-positive fit falls back to a tiny fixed size so the text symbol still gets a
             // positive value.
             if (fontSize <= 0) {
-                fontSize = 0.031;
+                fontSize = GraphicSymbol.MIN_FONT_SIZE;
             }
 
             hazardPlate.FontSize = fontSize;
