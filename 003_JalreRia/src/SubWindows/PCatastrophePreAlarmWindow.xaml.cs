@@ -14,10 +14,10 @@ namespace JalreRia.SubWindows
             // XAML can find it while they are built.
             SetValue(RegionManager.RegionManagerProperty, _regionManager);
             InitializeComponent();
-            this.Closing += PKatastrophenvoralarmWindow_Closing;
+            this.Closing += PCatastrophePreAlarmWindow_Closing;
         }
 
-        private void PKatastrophenvoralarmWindow_Closing(object sender, CancelEventArgs e)
+        private void PCatastrophePreAlarmWindow_Closing(object sender, CancelEventArgs e)
         {
             // Set Cancel property to true and hide window.
             e.Cancel = true;

@@ -14,10 +14,10 @@ namespace JalreRia.SubWindows
             // XAML can find it while they are built.
             SetValue(RegionManager.RegionManagerProperty, _regionManager);
             InitializeComponent();
-            this.Closing += PMessageWindow2_Closing;
+            this.Closing += PMessageWindow7_Closing;
         }
 
-        private void PMessageWindow2_Closing(object sender, CancelEventArgs e)
+        private void PMessageWindow7_Closing(object sender, CancelEventArgs e)
         {
             // Set Cancel property to true and hide window.
             e.Cancel = true;

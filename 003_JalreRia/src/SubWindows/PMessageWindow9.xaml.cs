@@ -19,7 +19,7 @@ namespace JalreRia.SubWindows
             _regionManager = regionManager;
             this.SetValue(RegionManager.RegionManagerProperty, _regionManager);
             InitializeComponent();
-            this.Closing += new System.ComponentModel.CancelEventHandler(PMessageWindow2_Closing);
+            this.Closing += new System.ComponentModel.CancelEventHandler(PMessageWindow9_Closing);
         }
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace JalreRia.SubWindows
         /// this window's message is dropped. The last constructor argument, 9 here, is what differs
         /// between message windows.
         /// </summary>
-        private void PMessageWindow2_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void PMessageWindow9_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             e.Cancel = true;
             this.Visibility = Visibility.Hidden;
