@@ -258,16 +258,16 @@ namespace JalreRia.Data
                 {
                     Esri.ArcGISRuntime.Geometry.SpatialReference spatialReference = extent.SpatialReference;
                     // WKID 0 is shown when the extent carries no spatial reference.
-                    int sp = 0;
+                    int wkid = 0;
 
                     if (spatialReference != null)
                     {
-                        sp = spatialReference.Wkid;
+                        wkid = spatialReference.Wkid;
 
                     }
 
                     layerInfo += String.Format("Raumbezug\n  WKID: {0}, Xmin: {1:F2}, Ymin: {2:F2}, Xmax: {3:F2}, Ymax: {4:F2}",
-                        sp, extent.XMin, extent.YMin, extent.XMax, extent.YMax);
+                        wkid, extent.XMin, extent.YMin, extent.XMax, extent.YMax);
 
                     // A NaN scale prints as "-", so a minimum scale with no maximum reads
                     // "1500.00/-".

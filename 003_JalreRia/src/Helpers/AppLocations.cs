@@ -130,8 +130,8 @@ namespace JalreRia.Helpers
 
                 // This reads the path of the per-user settings file for this executable. The path
                 // is returned whether or not that file exists yet.
-                var map = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
-                _userRoamingAndLocalFilePath = map.FilePath;
+                var configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
+                _userRoamingAndLocalFilePath = configuration.FilePath;
 
             }
             catch (Exception e)

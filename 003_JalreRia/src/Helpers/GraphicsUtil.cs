@@ -466,16 +466,16 @@ namespace JalreRia.Helpers
 
             if (index > -1)
             {
-                string subname2 = string.Format("{0}{1}Names_0049.txt", path, separator);
+                string namesFilePath = string.Format("{0}{1}Names_0049.txt", path, separator);
 
                 /* 查找对应的Names_0049.txt文件（带查找对应的Name_0049.txt文件）*/
-                if (File.Exists(subname2))
+                if (File.Exists(namesFilePath))
                 {
                     // 赋名
                     List<string> list = new List<string>();
                     // Encoding.Default is the system ANSI code page on .NET Framework, so the
                     // names file is read in that encoding and not as UTF-8.
-                    StreamReader sr = new StreamReader(subname2, System.Text.Encoding.Default);
+                    StreamReader sr = new StreamReader(namesFilePath, System.Text.Encoding.Default);
                     string line;
                     while ((line = sr.ReadLine()) != null)
                     {

@@ -120,14 +120,14 @@ namespace JalreRia.Models
 
             // Widest line added first, so the narrower lines drawn over it leave a white and a
             // coloured edge visible.
-            var sourLineSymbol = new CompositeSymbol();
-            sourLineSymbol.Symbols.Add(outLineSymbol);
-            sourLineSymbol.Symbols.Add(inLineSymbol);
-            sourLineSymbol.Symbols.Add(lineSymbol);
+            var compositeLineSymbol = new CompositeSymbol();
+            compositeLineSymbol.Symbols.Add(outLineSymbol);
+            compositeLineSymbol.Symbols.Add(inLineSymbol);
+            compositeLineSymbol.Symbols.Add(lineSymbol);
 
             var lineGraphic = new Graphic();
             lineGraphic.Geometry = realPolyline;
-            lineGraphic.Symbol = sourLineSymbol;
+            lineGraphic.Symbol = compositeLineSymbol;
 
             var unitText = "m";
             // Only values above 1000 switch to kilometres, e.g. 3000 becomes "3km".

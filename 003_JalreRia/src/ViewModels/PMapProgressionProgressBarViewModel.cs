@@ -24,11 +24,11 @@ namespace JalreRia.ViewModels
             set { SetProperty(ref _pTextBlockVisibility, value); }
         }
 
-        private string _pTextBlockTest = "gestoppt";
+        private string _pTextBlockText = "gestoppt";
         public string PTextBlockText
         {
-            get { return _pTextBlockTest; }
-            set { SetProperty(ref _pTextBlockTest, value); }
+            get { return _pTextBlockText; }
+            set { SetProperty(ref _pTextBlockText, value); }
         }
         
         private double _pMinimum;

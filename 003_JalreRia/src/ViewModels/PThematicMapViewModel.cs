@@ -462,14 +462,14 @@ namespace JalreRia.ViewModels
               dictGuidStr.Add(guidStr, currentHazardPlate);
 
               var upperElementGraphic = currentHazardPlate.UpperElement.RectGraphic;
-              var width = GetScreenWidthAndHeight(upperElementGraphic.Geometry, localMapView);
+              var screenSize = GetScreenWidthAndHeight(upperElementGraphic.Geometry, localMapView);
 
               // The resize is skipped when GetScreenWidthAndHeight returned its 0.00001 marker,
               // meaning the plate's rectangle spans the whole view in width or height.
-              if (width.Width != 0.00001 && width.Height != 0.00001)
+              if (screenSize.Width != 0.00001 && screenSize.Height != 0.00001)
               {
-                currentHazardPlate.RectWidthScreen = width.Width;
-                currentHazardPlate.RectHeightScreen = width.Height;
+                currentHazardPlate.RectWidthScreen = screenSize.Width;
+                currentHazardPlate.RectHeightScreen = screenSize.Height;
               
                 currentHazardPlate.UpdateHazardPlateTextFontSize();
               }
@@ -505,13 +505,13 @@ namespace JalreRia.ViewModels
             {
               dictGuidStr.Add(guidStr, currentTextInRectangle);
 
-              var textGraphic = currentTextInRectangle.RectGraphic;
-              var width = GetScreenWidthAndHeight(textGraphic.Geometry, localMapView);
+              var rectGraphic = currentTextInRectangle.RectGraphic;
+              var screenSize = GetScreenWidthAndHeight(rectGraphic.Geometry, localMapView);
               // The 0.00001 marker means the rectangle spans the view; the font stays as it is.
-              if (width.Width != 0.00001 && width.Height != 0.00001)
+              if (screenSize.Width != 0.00001 && screenSize.Height != 0.00001)
               {
-                currentTextInRectangle.RectWidthScreen = width.Width;
-                currentTextInRectangle.RectHeightScreen = width.Height;
+                currentTextInRectangle.RectWidthScreen = screenSize.Width;
+                currentTextInRectangle.RectHeightScreen = screenSize.Height;
                 currentTextInRectangle.ChangeTextFontSizeAfterZoom();
               }
             }
@@ -554,12 +554,12 @@ namespace JalreRia.ViewModels
 
               var outlineGraphic = currentSymbolInRectangle.RectGraphic;
 
-              var width = GetScreenWidthAndHeight(outlineGraphic.Geometry, localMapView);
+              var screenSize = GetScreenWidthAndHeight(outlineGraphic.Geometry, localMapView);
               // ChangeSymbolSize runs before the two moves, which read the picture symbol's width
               // and the outline's extent.
-              if (width.Width != 0.00001 && width.Height != 0.00001)
+              if (screenSize.Width != 0.00001 && screenSize.Height != 0.00001)
               {
-                currentSymbolInRectangle.ChangeSymbolSize(width);
+                currentSymbolInRectangle.ChangeSymbolSize(screenSize);
 
                 // Verschieben des Vollnamen für Schadenkonto, um den Breite des Symbols
                 if (currentSymbolInRectangle.DamageAccountTextGraphic != null)
@@ -729,22 +729,22 @@ namespace JalreRia.ViewModels
       }
 
       var pointList = polygon.Parts[0].GetPoints().ToList(); // die Eckpunkte des Polygons (letzter Punkt = erster Punkt)
-      var notScreenPoints = new List<Point>();
+      var screenPoints = new List<Point>();
       foreach (var p in pointList) // einzelne Punkt der Liste
       {
           if (localMapView != null)
           {
-            notScreenPoints.Add(localMapView.LocationToScreen(p));
+            screenPoints.Add(localMapView.LocationToScreen(p));
           }
           else
           {
-            notScreenPoints.Add(ConvLocationToScreen(p));
+            screenPoints.Add(ConvLocationToScreen(p));
           }
       }
-      var x1 = notScreenPoints.ElementAt(1).X - notScreenPoints.ElementAt(0).X;
-      var x2 = notScreenPoints.ElementAt(3).Y - notScreenPoints.ElementAt(0).Y;
-      var x3 = notScreenPoints.ElementAt(1).Y - notScreenPoints.ElementAt(0).Y;
-      var x4 = notScreenPoints.ElementAt(3).X - notScreenPoints.ElementAt(0).X;
+      var x1 = screenPoints.ElementAt(1).X - screenPoints.ElementAt(0).X;
+      var x2 = screenPoints.ElementAt(3).Y - screenPoints.ElementAt(0).Y;
+      var x3 = screenPoints.ElementAt(1).Y - screenPoints.ElementAt(0).Y;
+      var x4 = screenPoints.ElementAt(3).X - screenPoints.ElementAt(0).X;
       // These are the edge lengths in pixels from corner 0 to corner 1 and from corner 0 to corner
       // 3, rounded to whole pixels. x1 and x3 are the dx and dy of the first edge; x4 and x2 are
       // those of the second. Example: screen corners (100,50), (160,50), (160,90), (100,90) give
