@@ -167,8 +167,7 @@ namespace JalreRia.Helpers
         /// <returns></returns>
         public string GetPathToTacticalSymbols()
         {
-            string path = Path.Combine(_pathToMAPDATA, "TacticalSymbols");
-            return path;
+            return Path.Combine(_pathToMAPDATA, "TacticalSymbols");
         }
 
         /// <summary>
@@ -180,8 +179,7 @@ namespace JalreRia.Helpers
         {
             // The file name is appended without a separator, so it must start with a slash. For
             // example "/a.png" gives "/MAPDATA/TacticalSymbols/a.png".
-            Uri uri = new Uri("/MAPDATA/TacticalSymbols" + filename, UriKind.Relative);
-            return uri;
+            return new Uri("/MAPDATA/TacticalSymbols" + filename, UriKind.Relative);
         }
 
         /// <summary>
@@ -190,8 +188,7 @@ namespace JalreRia.Helpers
         /// <returns></returns>
         public string GetPathToBasemaps()
         {
-            string path = Path.Combine(_pathToMAPDATA, "Basemaps");
-            return path;
+            return Path.Combine(_pathToMAPDATA, "Basemaps");
         }
 
         /// <summary>
@@ -203,8 +200,7 @@ namespace JalreRia.Helpers
         {
             // Path.Combine returns a rooted filename unchanged, so only names relative to the
             // basemaps folder land inside it.
-            string path = Path.Combine(_pathToMAPDATA, "Basemaps", filename);
-            return path;
+            return Path.Combine(_pathToMAPDATA, "Basemaps", filename);
         }
 
         /// <summary>
@@ -213,8 +209,7 @@ namespace JalreRia.Helpers
         /// <returns></returns>
         public string GetPathToLayers()
         {
-            string path = Path.Combine(_pathToMAPDATA, "Layers");
-            return path;
+            return Path.Combine(_pathToMAPDATA, "Layers");
         }
 
         /// <summary>
@@ -224,8 +219,7 @@ namespace JalreRia.Helpers
         /// <returns></returns>
         public string GetPathToLayers(string filename)
         {
-            string path = System.IO.Path.Combine(_pathToMAPDATA, "Layers", filename);
-            return path;
+            return System.IO.Path.Combine(_pathToMAPDATA, "Layers", filename);
         }
 
         /// <summary>
@@ -236,8 +230,7 @@ namespace JalreRia.Helpers
         public string CreateFullBasePath(string filename)
         {
             // An absolute filename replaces _basePath completely in Path.Combine.
-            string path = System.IO.Path.Combine(_basePath, filename);
-            return path;
+            return System.IO.Path.Combine(_basePath, filename);
         }
 
     }

@@ -461,8 +461,7 @@ namespace JalreRia.Helpers
         internal static Size MeasureText(string text, double fontSize)
         {
             Size textSize = MeasureTextSize(text, fontSize);
-            Size size = new Size(Math.Round(textSize.Width, 0), Math.Round(textSize.Height, 0));
-            return size;
+            return new Size(Math.Round(textSize.Width, 0), Math.Round(textSize.Height, 0));
         }
 
         /// <summary>
@@ -479,8 +478,7 @@ namespace JalreRia.Helpers
                         new Typeface(new System.Windows.Media.FontFamily(FONT_FAMILY), FontStyles.Normal, FontWeights.Normal, FontStretches.Normal),
                         fontSize,
                         Brushes.Black);
-            Size size = new Size(ft.Width, ft.Height);
-            return size;
+            return new Size(ft.Width, ft.Height);
         }
 
         /// <summary>

@@ -668,8 +668,6 @@ namespace JalreRia.ViewModels
           var widthOnPictureSymbolInPixels = Math.Abs(screenPointMax.X - screenPointMin.X);
           var heightOnPictureSymbolInPixels = Math.Abs(screenPointMax.Y - screenPointMin.Y);
 
-          var pictus = symbolOutlineGraphic.Symbol;
-
           // The pixel terms cancel, so x is a third of the outline's map width and y a third of
           // its height. Example: XMin 1,000 and width 300 give center 1,150 and icon X 1,050, a
           // sixth of the width in from the left edge. Y works the same way from the bottom.

@@ -1717,8 +1717,7 @@ namespace JalreRia.Views
       {
         foreach (LayerItem layerItem in _tempLayerGroupList)
         {
-          string save = layerItem.Name;
-          layerItem.RemoveLayerName(save);
+          layerItem.RemoveLayerName(layerItem.Name);
         }
       }
       _tempLayerGroupList.Clear();
