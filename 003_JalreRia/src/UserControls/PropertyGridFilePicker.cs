@@ -94,7 +94,7 @@ namespace JalreRia.UserControls
 			bool? result = OpenFileDialog.ShowDialog();
 			if (result == true && (OpenFileDialog.CheckFileExists))
 			{
-				FilePath = (string)OpenFileDialog.FileName;
+				FilePath = OpenFileDialog.FileName;
 				// Writes back only when the chosen path differs from the stored value.
 				if ((string)_propertyItem.Value != FilePath)
 				{
