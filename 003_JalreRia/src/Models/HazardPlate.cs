@@ -104,7 +104,7 @@ namespace JalreRia.Models
             TextSymbol lowerTextSymbol = LowerElement.TextGraphic.Symbol as TextSymbol;
             lowerTextSymbol.Text = LowerElement.NumberText;
 
-            if (RectWidthScreen >= 8 && RectHeightScreen >= 5)
+            if (RectWidthScreen >= GraphicSymbol.TEXT_MIN_WIDTH && RectHeightScreen >= GraphicSymbol.TEXT_MIN_HEIGHT)
             {
                 double fontSizeToFillRect = 0;
                 double textSizeToFillRectUpper = 0;
@@ -142,16 +142,16 @@ namespace JalreRia.Models
                 }
                 else
                 {
-                    upperTextSymbol.Font.FontSize = 0.031;
-                    lowerTextSymbol.Font.FontSize = 0.031;
+                    upperTextSymbol.Font.FontSize = GraphicSymbol.MIN_FONT_SIZE;
+                    lowerTextSymbol.Font.FontSize = GraphicSymbol.MIN_FONT_SIZE;
                     return;
                 }
             }
             else
             {
                 // Zu klein
-                upperTextSymbol.Font.FontSize = 0.031;
-                lowerTextSymbol.Font.FontSize = 0.031;
+                upperTextSymbol.Font.FontSize = GraphicSymbol.MIN_FONT_SIZE;
+                lowerTextSymbol.Font.FontSize = GraphicSymbol.MIN_FONT_SIZE;
                 return;
             }
         }

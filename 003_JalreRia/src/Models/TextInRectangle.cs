@@ -33,7 +33,7 @@ namespace JalreRia.Models
             var textSymbol = (Esri.ArcGISRuntime.Symbology.TextSymbol)TextGraphic.Symbol;
             // Below these limits the text is not sized to the rectangle. Here both limits are
             // strict, and any positive font size is accepted.
-            if (RectWidthScreen > 8.0 && RectHeightScreen > 5.0)
+            if (RectWidthScreen > GraphicSymbol.TEXT_MIN_WIDTH && RectHeightScreen > GraphicSymbol.TEXT_MIN_HEIGHT)
             {
                 double newFS = 0;
                 if (!string.IsNullOrWhiteSpace(this.SymbolText)) {
@@ -47,20 +47,20 @@ namespace JalreRia.Models
                 else
                 {
                     // 矩形内に文字を表示できない場合は、最小サイズの文字を表示に目立たなく表示
-                    textSymbol.Font.FontSize = 0.031;
+                    textSymbol.Font.FontSize = GraphicSymbol.MIN_FONT_SIZE;
                 }
             }
             else
             {
                 // 矩形内に文字を表示できない場合は、最小サイズの文字を表示に目立たなく表示
-                textSymbol.Font.FontSize = 0.031;
+                textSymbol.Font.FontSize = GraphicSymbol.MIN_FONT_SIZE;
             }
 
             Size textSize = GraphicSymbol.MeasureText(textSymbol.Text, textSymbol.Font.FontSize);
             // Grows the rectangle when the text plus a margin overflows. For example, a text 100
             // wide needs a width of at least 110, and a text 20 high needs a height of at least
             // 21.
-            if (textSize.Width * 1.1 > RectWidthScreen || textSize.Height * 1.05 > RectHeightScreen) // 矩形から文字がはみ出す場合
+            if (textSize.Width * GraphicSymbol.TEXT_WIDTH_OFFSET_FACTOR > RectWidthScreen || textSize.Height * GraphicSymbol.TEXT_HEIGHT_OFFSET_FACTOR > RectHeightScreen) // 矩形から文字がはみ出す場合
             {
                 // 矩形を文字サイズに合わせてサイズ変更
                 UpdateToShowText(textSymbol);
@@ -76,7 +76,7 @@ namespace JalreRia.Models
 
             var textSymbol = (Esri.ArcGISRuntime.Symbology.TextSymbol)TextGraphic.Symbol;
             // Both limits are inclusive here, and a computed size must be above 1 to be used.
-            if (RectWidthScreen >= 8.0 && RectHeightScreen >= 5.0)
+            if (RectWidthScreen >= GraphicSymbol.TEXT_MIN_WIDTH && RectHeightScreen >= GraphicSymbol.TEXT_MIN_HEIGHT)
             {
                 double newFS = 0;
                 if (!string.IsNullOrWhiteSpace(this.SymbolText)) {
@@ -92,13 +92,13 @@ namespace JalreRia.Models
                 else
                 {
                     // 矩形内に文字を表示できない場合は、最小サイズの文字を表示に目立たなく表示
-                    textSymbol.Font.FontSize = 0.031;   
+                    textSymbol.Font.FontSize = GraphicSymbol.MIN_FONT_SIZE;   
                 }
             }
             else
             {
                 // 矩形内に文字を表示できない場合は、最小サイズの文字を表示に目立たなく表示
-                textSymbol.Font.FontSize = 0.031;
+                textSymbol.Font.FontSize = GraphicSymbol.MIN_FONT_SIZE;
             }
         }
 
@@ -121,7 +121,7 @@ namespace JalreRia.Models
                 {
                     // Builds the box from the left-top corner at 1.2 times the text width and
                     // 1.005 times its height. For a 100 x 20 text this gives 120 x 20.1.
-                    var boudingBox = RectGraphic.AddBoundingBox4TextToLeftTopPoint(lefttopVertex, textSize.Width * 1.2, textSize.Height * 1.005);
+                    var boudingBox = RectGraphic.AddBoundingBox4TextToLeftTopPoint(lefttopVertex, textSize.Width * GraphicSymbol.CREATE_TEXT_WIDTH_OFFSET_FACTOR, textSize.Height * GraphicSymbol.CREATE_TEXT_HEIGHT_OFFSET_FACTOR);
                     if (boudingBox == null)
                     {
                         // With no box, the rectangle and the stored screen sizes stay unchanged.
@@ -136,8 +136,8 @@ namespace JalreRia.Models
 
                     RectGraphic.Geometry = a_result;
                     // 文字 + margin を含めて矩形を再定義定義
-                    this.RectWidthScreen = textSize.Width * 1.2;
-                    this.RectHeightScreen = textSize.Height * 1.005;
+                    this.RectWidthScreen = textSize.Width * GraphicSymbol.CREATE_TEXT_WIDTH_OFFSET_FACTOR;
+                    this.RectHeightScreen = textSize.Height * GraphicSymbol.CREATE_TEXT_HEIGHT_OFFSET_FACTOR;
                 }
             }
         }

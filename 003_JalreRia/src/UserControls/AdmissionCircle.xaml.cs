@@ -341,7 +341,7 @@ namespace JalreRia.UserControls
             double windDirection = _propagationClubVM.GetSelectedWindDirection();
             if (windDirection != -1)
             {
-                if (windDirection == -333)
+                if (windDirection == Wind.WINDSTILL)
                     return;
                 SetWindDirection(windDirection);
                 return;
