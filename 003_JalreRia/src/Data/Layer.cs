@@ -95,9 +95,9 @@ namespace JalreRia.Data
         public object Clone()
         {
             UserConfigBasemaps c = new UserConfigBasemaps();
-            foreach (Basemap base2 in this)
+            foreach (Basemap basemap in this)
             {
-                c.Add((Basemap)base2.Clone());
+                c.Add((Basemap)basemap.Clone());
             }
             return c;
         }
@@ -153,9 +153,9 @@ namespace JalreRia.Data
         public object Clone()
         {
             UserConfigLayers c = new UserConfigLayers();
-            foreach (Layer base2 in this)
+            foreach (Layer layer in this)
             {
-                c.Add((Layer)base2.Clone());
+                c.Add((Layer)layer.Clone());
             }
             return c;
         }
