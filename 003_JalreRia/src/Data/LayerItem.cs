@@ -111,10 +111,10 @@ namespace JalreRia.Data
         /// Frees a name for reuse. Without this call, a discarded item's name stays taken for the
         /// lifetime of the process.
         /// </summary>
-        public void RemoveLayerName(string tempName)
+        public void RemoveLayerName(string name)
         {
-            if (_layerNames.Contains(tempName))
-                _layerNames.Remove(tempName);
+            if (_layerNames.Contains(name))
+                _layerNames.Remove(name);
         }
 
         private bool CheckUri(string uri)
