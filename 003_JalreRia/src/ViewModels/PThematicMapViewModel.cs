@@ -659,14 +659,14 @@ namespace JalreRia.ViewModels
         var symbolOutlineEnvelope = symbolOutlineGraphic.Geometry.Extent;
         var graphicCenter = symbolOutlineEnvelope.GetCenter();
 
-        var mapPointMax = new MapPoint(symbolOutlineEnvelope.XMin, symbolOutlineEnvelope.YMin, localMapView != null ? localMapView.SpatialReference : GetSpatialReference());
-        var mapPointMin = new MapPoint(symbolOutlineEnvelope.XMax, symbolOutlineEnvelope.YMax, localMapView != null ? localMapView.SpatialReference : GetSpatialReference());
+        var mapPointMin = new MapPoint(symbolOutlineEnvelope.XMin, symbolOutlineEnvelope.YMin, localMapView != null ? localMapView.SpatialReference : GetSpatialReference());
+        var mapPointMax = new MapPoint(symbolOutlineEnvelope.XMax, symbolOutlineEnvelope.YMax, localMapView != null ? localMapView.SpatialReference : GetSpatialReference());
 
-          var screenPointMin = localMapView != null ? localMapView.LocationToScreen(mapPointMin) : ConvLocationToScreen(mapPointMin);
           var screenPointMax = localMapView != null ? localMapView.LocationToScreen(mapPointMax) : ConvLocationToScreen(mapPointMax);
+          var screenPointMin = localMapView != null ? localMapView.LocationToScreen(mapPointMin) : ConvLocationToScreen(mapPointMin);
 
-          var widthOnPictureSymbolInPixels = Math.Abs(screenPointMax.X - screenPointMin.X);
-          var heightOnPictureSymbolInPixels = Math.Abs(screenPointMax.Y - screenPointMin.Y);
+          var widthOnPictureSymbolInPixels = Math.Abs(screenPointMin.X - screenPointMax.X);
+          var heightOnPictureSymbolInPixels = Math.Abs(screenPointMin.Y - screenPointMax.Y);
 
           // The pixel terms cancel, so x is a third of the outline's map width and y a third of
           // its height. Example: XMin 1,000 and width 300 give center 1,150 and icon X 1,050, a
