@@ -318,7 +318,7 @@ namespace JalreRia.Models
                             graphicsOverlay = _pThematicMapViewModel.GetGraphicsOverlay(graphicsOverlayId);
                             PropagationClub propagationClub = (PropagationClub)graphic.Attributes["PropagationClub"];
                             propagationClubs.Add(key, propagationClub);
-                            if (propagationClub != null && propagationClub.LinkToWind && _selectedWind != null && _selectedWind.DirectionValue != -333.0)
+                            if (propagationClub != null && propagationClub.LinkToWind && _selectedWind != null && _selectedWind.DirectionValue != Wind.WINDSTILL)
                             {
                                 linkedGraphics.Add(graphic);
                             }
@@ -337,7 +337,7 @@ namespace JalreRia.Models
                     graphicsOverlayId = linkedGraphic.Attributes["GraphicsOverlayId"].ToString();
                     graphicsOverlay = _pThematicMapViewModel.GetGraphicsOverlay(graphicsOverlayId);
                     PropagationClub propagationClub = (PropagationClub)linkedGraphic.Attributes["PropagationClub"];
-                    if (!propagationClub.LinkToWind || _selectedWind == null || _selectedWind.DirectionValue == -333.0)
+                    if (!propagationClub.LinkToWind || _selectedWind == null || _selectedWind.DirectionValue == Wind.WINDSTILL)
                     {
                         continue;
                     }
