@@ -42,7 +42,7 @@ namespace JalreRia.Models
         private double _perimeter = 1000;
 
         /// <summary>
-        /// Upper limit on the locations requested from the online locator, one by default.
+        /// Upper limit on the locations requested from the locator, one by default.
         /// </summary>
         private int _maxResults = 1;
         private bool _searchDE = true;
@@ -121,7 +121,7 @@ namespace JalreRia.Models
                             _localLocatorTask = new LocalLocatorTask(_locatorURI);
                         }
                     }
-                    if (_onlineLocatorTask != null)
+                    if (_onlineLocatorTask != null || _localLocatorTask != null)
                     {
                         var parameters = new OnlineLocatorFindParameters(address)
                         {
@@ -132,7 +132,9 @@ namespace JalreRia.Models
                         if (_searchDE) parameters.SourceCountry = "DE";
 
                         IList<LocatorFindResult> locatorResult;
-                        locatorResult = await _onlineLocatorTask.FindAsync(parameters, CancellationToken.None);
+                        locatorResult = _onlineLocatorTask != null
+                            ? await _onlineLocatorTask.FindAsync(parameters, CancellationToken.None)
+                            : await _localLocatorTask.FindAsync(parameters, CancellationToken.None);
                         if (locatorResult.Count > 0)
                         {
                             Feature firstMatch = locatorResult[0].Feature;

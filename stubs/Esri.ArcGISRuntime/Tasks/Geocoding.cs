@@ -55,5 +55,12 @@ namespace Esri.ArcGISRuntime.Tasks.Geocoding
         }
 
         internal string Path { get; }
+
+        public Task<IList<LocatorFindResult>> FindAsync(OnlineLocatorFindParameters parameters, CancellationToken cancellationToken)
+        {
+            var result = new TaskCompletionSource<IList<LocatorFindResult>>();
+            result.SetException(new NotSupportedException("The ArcGIS stand-in has no locator engine for " + Path));
+            return result.Task;
+        }
     }
 }
