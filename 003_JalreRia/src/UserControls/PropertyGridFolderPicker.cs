@@ -82,8 +82,13 @@ namespace JalreRia.UserControls
 				initialDir = null;
 			}                      
             FolderDialog folderDialog = new FolderDialog();
-			// The returned value is written back without checking the dialog outcome.
-			FolderPath = folderDialog.GetFolder(initialDir);
+			// Cancelling returns the start folder unchanged (null when there is none), so only
+			// another folder is taken and a cancel keeps the stored path.
+			string chosenFolder = folderDialog.GetFolder(initialDir);
+			if (chosenFolder != initialDir)
+			{
+				FolderPath = chosenFolder;
+			}
 			if((string)_propertyItem.Value != FolderPath)
 			{
 				_propertyItem.Value = FolderPath; 
